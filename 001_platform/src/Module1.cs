@@ -1,0 +1,924 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace LatoolNet
+{
+	public partial struct Complex
+	{
+		private double m_real;
+
+		private double m_imag;
+
+		public double Real
+		{
+			get
+			{
+				return this.m_real;
+			}
+			set
+			{
+				this.m_real = value;
+			}
+		}
+
+		public double Imag
+		{
+			get
+			{
+				return this.m_imag;
+			}
+			set
+			{
+				this.m_imag = value;
+			}
+		}
+
+		public Complex(double real, double imag)
+		{
+			this.m_real = real;
+			this.m_imag = imag;
+		}
+
+		[SpecialName]
+		[return: MarshalAs(UnmanagedType.U1)]
+		public static bool op_Equality(LatoolNet.Complex lhs, LatoolNet.Complex rhs)
+		{
+			return lhs.m_real == rhs.m_real & lhs.m_imag == rhs.m_imag;
+		}
+
+		public static LatoolNet.Complex operator *(LatoolNet.Complex lhs, double d)
+		{
+			LatoolNet.Complex complex;
+			complex.m_real = d;
+			complex.m_imag = 0;
+			return lhs * complex;
+		}
+
+		public static LatoolNet.Complex operator *(double d, LatoolNet.Complex rhs)
+		{
+			LatoolNet.Complex complex;
+			complex.m_real = d;
+			complex.m_imag = 0;
+			return complex * rhs;
+		}
+
+		public static LatoolNet.Complex operator /(LatoolNet.Complex lhs, double d)
+		{
+			LatoolNet.Complex complex;
+			complex.m_real = d;
+			complex.m_imag = 0;
+			return lhs / complex;
+		}
+
+		public static LatoolNet.Complex operator /(double d, LatoolNet.Complex rhs)
+		{
+			LatoolNet.Complex complex;
+			complex.m_real = d;
+			complex.m_imag = 0;
+			return complex / rhs;
+		}
+
+		public static LatoolNet.Complex operator +(LatoolNet.Complex lhs, double d)
+		{
+			LatoolNet.Complex complex;
+			complex.m_real = d;
+			complex.m_imag = 0;
+			return lhs + complex;
+		}
+
+		public static LatoolNet.Complex operator +(double d, LatoolNet.Complex rhs)
+		{
+			LatoolNet.Complex complex;
+			complex.m_real = d;
+			complex.m_imag = 0;
+			return complex + rhs;
+		}
+
+		public static LatoolNet.Complex operator -(LatoolNet.Complex lhs, double d)
+		{
+			LatoolNet.Complex complex;
+			complex.m_real = d;
+			complex.m_imag = 0;
+			return lhs - complex;
+		}
+
+		public static LatoolNet.Complex operator -(double d, LatoolNet.Complex rhs)
+		{
+			LatoolNet.Complex complex;
+			complex.m_real = d;
+			complex.m_imag = 0;
+			return complex - rhs;
+		}
+
+		public static LatoolNet.Complex Pow(double @base, LatoolNet.Complex power)
+		{
+			LatoolNet.Complex complex;
+			complex.m_real = @base;
+			complex.m_imag = 0;
+			return LatoolNet.Complex.Pow(complex, power);
+		}
+
+		public static LatoolNet.Complex Pow(LatoolNet.Complex @base, double power)
+		{
+			LatoolNet.Complex complex;
+			complex.m_real = power;
+			complex.m_imag = 0;
+			return LatoolNet.Complex.Pow(@base, complex);
+		}
+
+		public string ToString(string beginStr, string separator, string endStr, int numDigit)
+		{
+			string str = string.Format(string.Concat(string.Concat("{0:f", numDigit), "}"), this.m_real);
+			return string.Concat(string.Concat(string.Concat(beginStr + str, separator), string.Format(string.Concat(string.Concat("{0:f", numDigit), "}"), this.m_imag)), endStr);
+		}
+
+		public string ToString(int numDigit)
+		{
+			return this.ToString("(", ",", ")", numDigit);
+		}
+
+		public override string ToString()
+		{
+			return this.ToString("(", ",", ")", 4);
+		}
+	}
+}
+
+namespace LatoolNet
+{
+	public class LatoolException : ApplicationException
+	{
+		public LatoolException(string message) : base(message)
+		{
+		}
+	}
+}
+
+namespace LatoolNet
+{
+	internal partial class DoubleGeneralMatrix : IDoubleMatrix, IDisposable
+	{
+		internal unsafe double* dat;
+
+		private unsafe int* ipiv;
+
+		private int m_rownum;
+
+		private int m_colnum;
+
+		private bool m_isFactorized;
+
+		public virtual int ColNum
+		{
+			get
+			{
+				return this.m_colnum;
+			}
+		}
+
+		public virtual bool IsFactorized
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				return this.m_isFactorized;
+			}
+		}
+
+		public virtual LatoolNet.MatrixType Type
+		{
+			get
+			{
+				return LatoolNet.MatrixType.DoubleGeneral;
+			}
+		}
+
+		public virtual unsafe double this[int i, int j]
+		{
+			get
+			{
+				return this.dat[this.m_rownum * j + i];
+			}
+			set
+			{
+				this.dat[this.m_rownum * j + i] = value;
+				this.m_isFactorized = false;
+			}
+		}
+
+		public virtual int RowNum
+		{
+			get
+			{
+				return this.m_rownum;
+			}
+		}
+
+		public unsafe DoubleGeneralMatrix(int rownum, int colnum)
+		{
+			this.m_rownum = rownum;
+			this.m_colnum = colnum;
+			uint count = (uint)(rownum * colnum);
+			this.dat = (double*)NativeHeap.Allocate(count <= 0x1fffffffu ? count << 3 : uint.MaxValue);
+			for (int k = 0; k < (int)count; k++)
+			{
+				this.dat[k] = 0;
+			}
+			this.ipiv = (int*)NativeHeap.Allocate((uint)rownum <= 0x3fffffffu ? (uint)rownum << 2 : uint.MaxValue);
+			this.m_isFactorized = false;
+		}
+
+		private unsafe DoubleGeneralMatrix(LatoolNet.DoubleGeneralMatrix orig)
+		{
+			this.m_rownum = orig.m_rownum;
+			this.m_colnum = orig.m_colnum;
+			uint count = (uint)(this.m_colnum * this.m_rownum);
+			this.dat = (double*)NativeHeap.Allocate(count <= 0x1fffffffu ? count << 3 : uint.MaxValue);
+			for (int k = 0; k < this.m_colnum * this.m_rownum; k++)
+			{
+				this.dat[k] = orig.dat[k];
+			}
+			this.ipiv = (int*)NativeHeap.Allocate((uint)this.m_rownum <= 0x3fffffffu ? (uint)this.m_rownum << 2 : uint.MaxValue);
+			for (int k = 0; k < this.m_rownum; k++)
+			{
+				this.ipiv[k] = orig.ipiv[k];
+			}
+			this.m_isFactorized = orig.m_isFactorized;
+		}
+
+		private unsafe void FreeBuffers()
+		{
+			NativeHeap.Free((void*)this.dat);
+			NativeHeap.Free((void*)this.ipiv);
+		}
+
+		public virtual LatoolNet.IDoubleMatrix Clone()
+		{
+			return new LatoolNet.DoubleGeneralMatrix(this);
+		}
+
+		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				NativeHeap.Free((void*)this.dat);
+				NativeHeap.Free((void*)this.ipiv);
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}
+
+namespace LatoolNet
+{
+	internal partial class DoubleGeneralTridiagonalMatrix : IDoubleMatrix, IDisposable
+	{
+		private unsafe double* d;
+
+		private unsafe double* dl;
+
+		private unsafe double* du;
+
+		private unsafe double* du2;
+
+		private unsafe int* ipiv;
+
+		private int m_rownum;
+
+		private int m_colnum;
+
+		private bool m_isFactorized;
+
+		public virtual int ColNum
+		{
+			get
+			{
+				return this.m_colnum;
+			}
+		}
+
+		public virtual bool IsFactorized
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				return this.m_isFactorized;
+			}
+		}
+
+		public virtual LatoolNet.MatrixType Type
+		{
+			get
+			{
+				return LatoolNet.MatrixType.DoubleGeneralTridiagonal;
+			}
+		}
+
+		public virtual unsafe double this[int i, int j]
+		{
+			get
+			{
+				int num = i - j;
+				int num1 = (num >= 0 ? num : j - i);
+				double num2 = 0;
+				if (num1 <= 1)
+				{
+					if (i == j)
+					{
+						num2 = this.d[i];
+					}
+					else if (j - i == 1)
+					{
+						num2 = this.du[i];
+					}
+					else if (num == 1)
+					{
+						num2 = this.dl[j];
+					}
+				}
+				return num2;
+			}
+			set
+			{
+				int num = i - j;
+				if ((num >= 0 ? num : j - i) > 1)
+				{
+					if (value == 0)
+					{
+						return;
+					}
+					throw new LatoolException("The specified element doesn't fit to tridiagonal matrix.");
+				}
+				else if (i == j)
+				{
+					this.d[i] = value;
+				}
+				else if (j - i == 1)
+				{
+					this.du[i] = value;
+				}
+				else if (num == 1)
+				{
+					this.dl[j] = value;
+				}
+				this.m_isFactorized = false;
+			}
+		}
+
+		public virtual int RowNum
+		{
+			get
+			{
+				return this.m_rownum;
+			}
+		}
+
+		public unsafe DoubleGeneralTridiagonalMatrix(int rownum, int colnum)
+		{
+			this.m_rownum = rownum;
+			this.m_colnum = colnum;
+			this.d = (double*)NativeHeap.Allocate((uint)rownum <= 0x1fffffffu ? (uint)rownum << 3 : uint.MaxValue);
+			for (int k = 0; k < rownum; k++)
+			{
+				this.d[k] = 0;
+			}
+			uint offCount = (uint)(rownum - 1);
+			this.du = (double*)NativeHeap.Allocate(offCount <= 0x1fffffffu ? offCount << 3 : uint.MaxValue);
+			this.dl = (double*)NativeHeap.Allocate(offCount <= 0x1fffffffu ? offCount << 3 : uint.MaxValue);
+			for (int k = 0; k < rownum - 1; k++)
+			{
+				this.du[k] = 0;
+				this.dl[k] = 0;
+			}
+			uint du2Count = (uint)(rownum - 2);
+			this.du2 = (double*)NativeHeap.Allocate(du2Count <= 0x1fffffffu ? du2Count << 3 : uint.MaxValue);
+			this.ipiv = (int*)NativeHeap.Allocate((uint)rownum <= 0x3fffffffu ? (uint)rownum << 2 : uint.MaxValue);
+			this.m_isFactorized = false;
+		}
+
+		private unsafe DoubleGeneralTridiagonalMatrix(LatoolNet.DoubleGeneralTridiagonalMatrix orig)
+		{
+			this.m_rownum = orig.m_rownum;
+			this.m_colnum = orig.m_colnum;
+			uint count = (uint)this.m_rownum;
+			this.d = (double*)NativeHeap.Allocate(count <= 0x1fffffffu ? count << 3 : uint.MaxValue);
+			for (int k = 0; k < this.m_rownum; k++)
+			{
+				this.d[k] = orig.d[k];
+			}
+			uint offCount = (uint)(this.m_rownum - 1);
+			this.du = (double*)NativeHeap.Allocate(offCount <= 0x1fffffffu ? offCount << 3 : uint.MaxValue);
+			this.dl = (double*)NativeHeap.Allocate(offCount <= 0x1fffffffu ? offCount << 3 : uint.MaxValue);
+			for (int k = 0; k < this.m_rownum - 1; k++)
+			{
+				this.du[k] = orig.du[k];
+				this.dl[k] = orig.dl[k];
+			}
+			uint du2Count = (uint)(this.m_rownum - 2);
+			this.du2 = (double*)NativeHeap.Allocate(du2Count <= 0x1fffffffu ? du2Count << 3 : uint.MaxValue);
+			for (int k = 0; k < this.m_rownum - 2; k++)
+			{
+				this.du2[k] = orig.du2[k];
+			}
+			this.ipiv = (int*)NativeHeap.Allocate(count <= 0x3fffffffu ? count << 2 : uint.MaxValue);
+			for (int k = 0; k < this.m_rownum; k++)
+			{
+				this.ipiv[k] = orig.ipiv[k];
+			}
+			this.m_isFactorized = orig.m_isFactorized;
+		}
+
+		private unsafe void FreeBuffers()
+		{
+			NativeHeap.Free((void*)this.d);
+			NativeHeap.Free((void*)this.du);
+			NativeHeap.Free((void*)this.dl);
+			NativeHeap.Free((void*)this.du2);
+			NativeHeap.Free((void*)this.ipiv);
+		}
+
+		public virtual LatoolNet.IDoubleMatrix Clone()
+		{
+			return new LatoolNet.DoubleGeneralTridiagonalMatrix(this);
+		}
+
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				this.FreeBuffers();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		public virtual void Invert()
+		{
+			throw new LatoolException("Inversion of tridiagonal matrix is not supported by LAPACK.");
+		}
+	}
+}
+
+namespace LatoolNet
+{
+	internal partial class DoubleGeneralBandMatrix : IDoubleMatrix, IDisposable
+	{
+		private unsafe int* ipiv;
+
+		private unsafe double* ab;
+
+		private int m_rownum;
+
+		private int m_colnum;
+
+		private int m_ku;
+
+		private int m_kl;
+
+		private int m_ldab;
+
+		private bool m_isFactorized;
+
+		public virtual int ColNum
+		{
+			get
+			{
+				return this.m_colnum;
+			}
+		}
+
+		public virtual bool IsFactorized
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				return this.m_isFactorized;
+			}
+		}
+
+		public virtual LatoolNet.MatrixType Type
+		{
+			get
+			{
+				return LatoolNet.MatrixType.DoubleGeneralBand;
+			}
+		}
+
+		public virtual unsafe double this[int i, int j]
+		{
+			get
+			{
+				if ((i == j ? false : j <= i || j - i > this.m_ku) && (i <= j || i - j > this.m_kl))
+				{
+					return 0;
+				}
+				return this.ab[(this.m_ldab - 1) * j + this.m_kl + this.m_ku + i];
+			}
+			set
+			{
+				if ((i == j ? false : j <= i || j - i > this.m_ku) && (i <= j || i - j > this.m_kl))
+				{
+					if (value == 0)
+					{
+						return;
+					}
+					throw new LatoolException(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("Value " + value.ToString(), "doesn't fit to ("), i.ToString()), ", "), j.ToString()), ")"));
+				}
+				this.ab[(this.m_ldab - 1) * j + this.m_kl + this.m_ku + i] = value;
+				this.m_isFactorized = false;
+			}
+		}
+
+		public virtual int RowNum
+		{
+			get
+			{
+				return this.m_rownum;
+			}
+		}
+
+		public unsafe DoubleGeneralBandMatrix(int rownum, int colnum, int subnum, int supernum)
+		{
+			this.m_rownum = rownum;
+			this.m_colnum = colnum;
+			this.m_ku = supernum;
+			this.m_kl = subnum;
+			int num = subnum * 2 + supernum + 1;
+			this.m_ldab = num;
+			uint count = (uint)(num * rownum);
+			this.ab = (double*)NativeHeap.Allocate(count <= 0x1fffffffu ? count << 3 : uint.MaxValue);
+			for (int k = 0; k < this.m_ldab * this.m_rownum; k++)
+			{
+				this.ab[k] = 0;
+			}
+			this.ipiv = (int*)NativeHeap.Allocate((uint)this.m_rownum <= 0x3fffffffu ? (uint)this.m_rownum << 2 : uint.MaxValue);
+			this.m_isFactorized = false;
+		}
+
+		private unsafe DoubleGeneralBandMatrix(LatoolNet.DoubleGeneralBandMatrix orig)
+		{
+			this.m_rownum = orig.RowNum;
+			this.m_colnum = orig.ColNum;
+			this.m_ku = orig.m_ku;
+			this.m_kl = orig.m_kl;
+			this.m_ldab = this.m_kl * 2 + this.m_ku + 1;
+			uint count = (uint)(this.m_rownum * this.m_ldab);
+			this.ab = (double*)NativeHeap.Allocate(count <= 0x1fffffffu ? count << 3 : uint.MaxValue);
+			for (int k = 0; k < this.m_ldab * this.m_rownum; k++)
+			{
+				this.ab[k] = orig.ab[k];
+			}
+			this.ipiv = (int*)NativeHeap.Allocate((uint)this.m_rownum <= 0x3fffffffu ? (uint)this.m_rownum << 2 : uint.MaxValue);
+			for (int k = 0; k < this.m_rownum; k++)
+			{
+				this.ipiv[k] = orig.ipiv[k];
+			}
+			this.m_isFactorized = orig.IsFactorized;
+		}
+
+		private unsafe void FreeBuffers()
+		{
+			NativeHeap.Free((void*)this.ab);
+			NativeHeap.Free((void*)this.ipiv);
+		}
+
+		public virtual LatoolNet.IDoubleMatrix Clone()
+		{
+			return new LatoolNet.DoubleGeneralBandMatrix(this);
+		}
+
+		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				NativeHeap.Free((void*)this.ab);
+				NativeHeap.Free((void*)this.ipiv);
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		public virtual void Invert()
+		{
+			throw new LatoolException("Inversion of banded matrix is not supported by LAPACK.");
+		}
+	}
+}
+
+namespace LatoolNet
+{
+	internal partial class DoubleSymmetricMatrix : IDoubleMatrix, IDisposable
+	{
+		internal unsafe double* a;
+
+		private unsafe int* ipiv;
+
+		private int m_rownum;
+
+		private int m_colnum;
+
+		private bool m_isFactorized;
+
+		private bool m_isPositiveDefinite;
+
+		public virtual int ColNum
+		{
+			get
+			{
+				return this.m_colnum;
+			}
+		}
+
+		public virtual bool IsFactorized
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				return this.m_isFactorized;
+			}
+		}
+
+		public virtual LatoolNet.MatrixType Type
+		{
+			get
+			{
+				return LatoolNet.MatrixType.DoubleSymmetric;
+			}
+		}
+
+		public virtual unsafe double this[int i, int j]
+		{
+			get
+			{
+				if (i > j)
+				{
+					int num = i;
+					i = j;
+					j = num;
+				}
+				return this.a[(j + 1) * j / 2 + i];
+			}
+			set
+			{
+				if (i > j)
+				{
+					int num = i;
+					i = j;
+					j = num;
+				}
+				this.a[(j + 1) * j / 2 + i] = value;
+				this.m_isFactorized = false;
+			}
+		}
+
+		public virtual int RowNum
+		{
+			get
+			{
+				return this.m_rownum;
+			}
+		}
+
+		public unsafe DoubleSymmetricMatrix(int rownum, int colnum)
+		{
+			if (rownum != colnum)
+			{
+				throw new LatoolException("Number of rows and columns must be equal for symmetric matrix.");
+			}
+			this.m_rownum = rownum;
+			this.m_colnum = colnum;
+			int num = (rownum + 1) * rownum / 2;
+			this.a = (double*)NativeHeap.Allocate((uint)num <= 0x1fffffffu ? (uint)num << 3 : uint.MaxValue);
+			for (int k = 0; k < num; k++)
+			{
+				this.a[k] = 0;
+			}
+			this.ipiv = (int*)NativeHeap.Allocate((uint)rownum <= 0x3fffffffu ? (uint)rownum << 2 : uint.MaxValue);
+			this.m_isFactorized = false;
+			this.m_isPositiveDefinite = true;
+		}
+
+		private unsafe DoubleSymmetricMatrix(LatoolNet.DoubleSymmetricMatrix orig)
+		{
+			this.m_rownum = orig.m_rownum;
+			this.m_colnum = orig.m_colnum;
+			int num = (this.m_rownum + 1) * this.m_rownum / 2;
+			this.a = (double*)NativeHeap.Allocate((uint)num <= 0x1fffffffu ? (uint)num << 3 : uint.MaxValue);
+			for (int k = 0; k < num; k++)
+			{
+				this.a[k] = orig.a[k];
+			}
+			this.ipiv = (int*)NativeHeap.Allocate((uint)this.m_rownum <= 0x3fffffffu ? (uint)this.m_rownum << 2 : uint.MaxValue);
+			for (int k = 0; k < this.m_rownum; k++)
+			{
+				this.ipiv[k] = orig.ipiv[k];
+			}
+			this.m_isFactorized = orig.m_isFactorized;
+			this.m_isPositiveDefinite = orig.m_isPositiveDefinite;
+		}
+
+		private unsafe void FreeBuffers()
+		{
+			NativeHeap.Free((void*)this.a);
+			NativeHeap.Free((void*)this.ipiv);
+		}
+
+		public virtual LatoolNet.IDoubleMatrix Clone()
+		{
+			return new LatoolNet.DoubleSymmetricMatrix(this);
+		}
+
+		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				NativeHeap.Free((void*)this.a);
+				NativeHeap.Free((void*)this.ipiv);
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}
+
+namespace LatoolNet
+{
+	internal partial class DoubleSymmetricTridiagonalMatrix : IDoubleMatrix, IDisposable
+	{
+		private unsafe double* d;
+
+		private unsafe double* e;
+
+		private unsafe int* ipiv;
+
+		private int m_rownum;
+
+		private int m_colnum;
+
+		private bool m_isFactorized;
+
+		private bool m_isPositiveDefinite;
+
+		public virtual int ColNum
+		{
+			get
+			{
+				return this.m_colnum;
+			}
+		}
+
+		public virtual bool IsFactorized
+		{
+			[return: MarshalAs(UnmanagedType.U1)]
+			get
+			{
+				return this.m_isFactorized;
+			}
+		}
+
+		public virtual LatoolNet.MatrixType Type
+		{
+			get
+			{
+				return LatoolNet.MatrixType.DoubleSymmetricTridiagonal;
+			}
+		}
+
+		public virtual unsafe double this[int i, int j]
+		{
+			get
+			{
+				if (i == j)
+				{
+					return this.d[i];
+				}
+				if ((i == j + 1 ? false : j != i + 1))
+				{
+					return 0;
+				}
+				return this.e[(i > j ? j : i)];
+			}
+			set
+			{
+				if (i != j)
+				{
+					if ((i == j + 1 ? false : j != i + 1))
+					{
+						return;
+					}
+					this.e[(i > j ? j : i)] = value;
+				}
+				else
+				{
+					this.d[i] = value;
+				}
+				this.m_isFactorized = false;
+			}
+		}
+
+		public virtual int RowNum
+		{
+			get
+			{
+				return this.m_rownum;
+			}
+		}
+
+		public unsafe DoubleSymmetricTridiagonalMatrix(int rownum, int colnum)
+		{
+			if (rownum != colnum)
+			{
+				throw new LatoolException("Number of rows and columns must be equal for symmetric matrix.");
+			}
+			this.m_rownum = rownum;
+			this.m_colnum = colnum;
+			this.d = (double*)NativeHeap.Allocate((uint)rownum <= 0x1fffffffu ? (uint)rownum << 3 : uint.MaxValue);
+			uint offCount = (uint)(rownum - 1);
+			this.e = (double*)NativeHeap.Allocate(offCount <= 0x1fffffffu ? offCount << 3 : uint.MaxValue);
+			for (int k = 0; k < rownum; k++)
+			{
+				this.d[k] = 0;
+			}
+			for (int k = 0; k < rownum - 1; k++)
+			{
+				this.e[k] = 0;
+			}
+			this.ipiv = (int*)NativeHeap.Allocate((uint)rownum <= 0x3fffffffu ? (uint)rownum << 2 : uint.MaxValue);
+			this.m_isFactorized = false;
+		}
+
+		private unsafe DoubleSymmetricTridiagonalMatrix(LatoolNet.DoubleSymmetricTridiagonalMatrix orig)
+		{
+			this.m_rownum = orig.m_rownum;
+			this.m_colnum = orig.m_colnum;
+			this.d = (double*)NativeHeap.Allocate((uint)this.m_rownum <= 0x1fffffffu ? (uint)this.m_rownum << 3 : uint.MaxValue);
+			uint offCount = (uint)(orig.m_rownum - 1);
+			this.e = (double*)NativeHeap.Allocate(offCount <= 0x1fffffffu ? offCount << 3 : uint.MaxValue);
+			for (int k = 0; k < orig.m_rownum; k++)
+			{
+				this.d[k] = orig.d[k];
+			}
+			for (int k = 0; k < orig.m_rownum - 1; k++)
+			{
+				this.e[k] = orig.e[k];
+			}
+			this.ipiv = (int*)NativeHeap.Allocate((uint)this.m_rownum <= 0x3fffffffu ? (uint)this.m_rownum << 2 : uint.MaxValue);
+			for (int k = 0; k < this.m_rownum; k++)
+			{
+				this.ipiv[k] = orig.ipiv[k];
+			}
+			this.m_isFactorized = orig.m_isFactorized;
+		}
+
+		private unsafe void FreeBuffers()
+		{
+			NativeHeap.Free((void*)this.d);
+			NativeHeap.Free((void*)this.e);
+			NativeHeap.Free((void*)this.ipiv);
+		}
+
+		public virtual LatoolNet.IDoubleMatrix Clone()
+		{
+			return new LatoolNet.DoubleSymmetricTridiagonalMatrix(this);
+		}
+
+		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				NativeHeap.Free((void*)this.d);
+				NativeHeap.Free((void*)this.e);
+				NativeHeap.Free((void*)this.ipiv);
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		public virtual void Invert()
+		{
+			throw new LatoolException("Inversion of tridiagonal matrix is not supported by LAPACK.");
+		}
+	}
+}

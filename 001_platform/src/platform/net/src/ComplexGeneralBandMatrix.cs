@@ -1,0 +1,123 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace LatoolNet
+{
+    internal partial class ComplexGeneralBandMatrix : IComplexMatrix, IDisposable
+    {
+        // Create matrix without values
+        // Member Variables
+        unsafe doublecomplex* ab;
+        int[] ipiv = null;
+
+        int m_rownum;
+        int m_ldab;
+        int m_colnum;
+        int m_ku; // m_ku>=0 m_accessor[i,j]!=0 if i<=j+m_ku
+        int m_kl; // m_kl>=0 m_accessor[i,j]!=0 if j<=i+m_kl
+
+        // if m_factorized is false
+        // ab is (kl+ku+1) * rownum size of general band matrix doublecomplex
+        // if m_factorized is true
+        // ab is (2*kl+ku+1) * rownum size of general band matrix doublecomplex
+
+        bool m_isFactorized  = false;
+
+
+        /// Represent general band matrix class.
+        /// @param[in] rownum the number of rows
+        /// @param[in] colnum the number of columns
+        /// @param[in] subnum the number of sub-diagonals(kl)
+        /// @param[in] supernum the number of super-diagonals(ku)
+        ///
+
+        public unsafe ComplexGeneralBandMatrix(int rownum, int colnum, int subnum, int supernum)
+        {
+            m_rownum = rownum;
+            m_colnum = colnum;
+            m_ku = supernum;
+            m_kl = subnum;
+
+            m_ldab = subnum * 2 + supernum+1; // This code is for banded matrix for factorized results
+            ulong abSize = (ulong)(uint)(m_ldab * rownum) * (ulong)sizeof(doublecomplex);
+            if (abSize > uint.MaxValue)
+            {
+                ab = (doublecomplex*)Marshal.AllocHGlobal((int)(-1));
+            }
+            else
+            {
+                ab = (doublecomplex*)Marshal.AllocHGlobal((int)abSize);
+            }
+
+            // Zero clear
+            for (uint i = 0; i < m_ldab * m_rownum; ++i)
+            {
+                *(ab + i) = new doublecomplex(0.0);
+            }
+
+            // Instantiate the bank for Lapack routines
+            ipiv = new int[m_rownum];
+            m_isFactorized = false;
+        }
+
+
+
+
+
+
+        #region IMatrix インターフェースの実装
+        public IComplexMatrix Clone()
+        {
+            return new ComplexGeneralBandMatrix(this);
+        }
+
+
+        public int RowNum
+        {
+            get { return m_rownum; }
+        }
+
+        public int ColNum
+        {
+            get { return m_colnum; }
+        }
+
+        public MatrixType Type
+        {
+            get { return MatrixType.ComplexGeneralBand; }
+        }
+
+        public bool IsFactorized
+        {
+            get { return m_isFactorized; }
+        }
+
+
+        public void Invert()
+        {
+            throw new LatoolException("Inversion for gengeral band matrix is not supported by lapack.");
+        }
+        #endregion
+
+
+
+        #region IDisosable の実装
+
+        protected virtual unsafe void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                Marshal.FreeHGlobal((IntPtr)ab);
+                ipiv = null;
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            System.GC.SuppressFinalize(this);
+        }
+        #endregion
+
+    } // End of ComplexGeneralBandMatrix Class
+}//End of LatoolNet

@@ -1,0 +1,167 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace LatoolNet
+{
+	/// <remarks>
+	/// ComplexHermitianBandMatrix クラスは、複素エルミート型バンド行列を表します。
+	/// </remarks>
+    internal partial class ComplexHermitianBandMatrix : IComplexMatrix, IDisposable
+    {
+        int m_ku; // m_ku>=0 m_accessor[i,j]!=0 if i<=j+m_ku
+        int m_kl; // m_kl>=0 m_accessor[i,j]!=0 if j<=i+m_kl
+
+        // When the Factorization is used
+        // on entry,
+        // ap is (ku+1) * rownum size of hermitian band matrix complex
+        // on return
+        // ap is (kl+ku+1) * rownum size of hermitian band matrix complex
+        unsafe doublecomplex* ap;
+        int[] ipiv = null;
+
+
+        int m_rownum; // the number of rows(not required for tridiagonal)
+        int m_colnum;
+
+        bool m_isFactorized  = false;
+
+        /// \if ja_JP
+        /// <summary>
+        /// ComplexHermitianBandMatrix クラスのインスタンスを初期化します。
+        /// </summary>
+        /// <param name="rownum">行数</param>
+        /// <param name="colnum">列数</param>
+        /// <param name="subnum">劣対角(subdiagonal)の本数</param>
+        /// <param name="supernum">優対角(superdiagonal)の本数</param>
+        /// \endif
+        public unsafe ComplexHermitianBandMatrix(int rownum, int colnum, int subnum, int supernum)
+        {
+            if (rownum != colnum || subnum != supernum)
+            {
+                throw new LatoolException("Number of rows and columns must be equal for symmetric matrix.");
+            }
+
+            m_rownum = rownum;
+            m_colnum = colnum;
+            m_ku = supernum;
+            m_kl = subnum;
+
+            int sizeOfAP =  (supernum + 1) * rownum;
+            long apSize = (long)sizeOfAP * sizeof(doublecomplex);
+
+            if (apSize > uint.MaxValue)
+                ap = (doublecomplex*)Marshal.AllocHGlobal((int)(-1));
+            else
+            {
+                uint intApSize = (uint)apSize;
+                ap = (doublecomplex*)Marshal.AllocHGlobal((int)intApSize);
+            }
+
+
+            for (uint i = 0; i < sizeOfAP; ++i)
+            {
+                ap[i] = new doublecomplex(0.0);
+            }
+
+            //Banking for the solver
+            ipiv = new int[rownum];
+
+            m_isFactorized = false;
+        }
+
+
+
+        #region IMatrix インターフェースの実装
+        public IComplexMatrix Clone()
+        {
+            return new ComplexHermitianBandMatrix(this);
+        }
+
+
+        public int RowNum
+        {
+            get { return m_rownum; }
+        }
+
+        public int ColNum
+        {
+            get { return m_colnum; }
+        }
+
+        public unsafe Complex this[int i, int j]
+        {
+            get
+            {
+                if (i > j)
+                {
+                    int tmp = i;
+                    i = j;
+                    j = tmp;
+                }
+
+                if (i == j || j == i + 1)
+                {
+                    doublecomplex tmpAp = ap[m_ku * (j + 1) + i];
+                    Complex retValue = new Complex(tmpAp.dr, tmpAp.di);
+                    return retValue;
+                }
+                else
+                {
+                    Complex retValue = new Complex(0.0, 0.0);
+                    return retValue;
+                }
+            }
+
+            set
+            {
+                if (i > j)
+                {
+                    int tmp = i;
+                    i = j;
+                    j = tmp;
+                }
+
+                if (i == j || j == i + 1)
+                {
+                    ap[m_ku * (j + 1) + i].dr = value.Real;
+                    ap[m_ku * (j + 1) + i].di = value.Imag;
+                    m_isFactorized = false;
+                }
+            }
+        }
+
+        public MatrixType Type
+        {
+            get { return MatrixType.ComplexHermitianBand; }
+        }
+
+        public bool IsFactorized
+        {
+            get { return m_isFactorized; }
+        }
+        #endregion
+
+        public void Invert()
+        {
+            throw new LatoolException("Inversion of banded matrix is not supported by LAPACK.");
+        }
+
+        #region IDisosable の実装
+
+        protected virtual unsafe void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                Marshal.FreeHGlobal((IntPtr)ap);
+                ipiv = null;
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            System.GC.SuppressFinalize(this);
+        }
+        #endregion
+    } //End of ComplexHermitianBandMatrix Class
+}//End of LatoolNet

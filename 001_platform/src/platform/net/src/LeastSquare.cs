@@ -1,0 +1,22 @@
+using System;
+
+namespace LatoolNet
+{
+    public class LeastSquare
+    {
+        private LeastSquare() { }
+
+        public static void Solve(Matrix a, Matrix b)
+        {
+            if (a.Type == MatrixType.General && b.Type == MatrixType.General)
+            {
+                DoubleGeneralMatrix aInternalMat = (DoubleGeneralMatrix)(a.GetInternalMatrix());
+                aInternalMat.SolveLeastSquare( 78, b.GetInternalMatrix());
+            }
+            else
+            {
+                throw new LatoolException("Only double general matrix is supported.");
+            }
+        }
+    }
+}
