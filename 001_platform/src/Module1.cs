@@ -47,6 +47,38 @@ namespace LatoolNet
 			return lhs.m_real == rhs.m_real & lhs.m_imag == rhs.m_imag;
 		}
 
+		public static LatoolNet.Complex operator +(LatoolNet.Complex lhs, LatoolNet.Complex rhs)
+		{
+			return new LatoolNet.Complex(lhs.m_real + rhs.m_real, lhs.m_imag + rhs.m_imag);
+		}
+
+		public static LatoolNet.Complex operator -(LatoolNet.Complex lhs, LatoolNet.Complex rhs)
+		{
+			return new LatoolNet.Complex(lhs.m_real - rhs.m_real, lhs.m_imag - rhs.m_imag);
+		}
+
+		public static LatoolNet.Complex operator *(LatoolNet.Complex lhs, LatoolNet.Complex rhs)
+		{
+			return new LatoolNet.Complex(lhs.m_real * rhs.m_real - lhs.m_imag * rhs.m_imag, lhs.m_real * rhs.m_imag + lhs.m_imag * rhs.m_real);
+		}
+
+		public static LatoolNet.Complex operator /(LatoolNet.Complex lhs, LatoolNet.Complex rhs)
+		{
+			double norm = rhs.m_real * rhs.m_real + rhs.m_imag * rhs.m_imag;
+			return new LatoolNet.Complex((lhs.m_real * rhs.m_real + lhs.m_imag * rhs.m_imag) / norm, (lhs.m_imag * rhs.m_real - lhs.m_real * rhs.m_imag) / norm);
+		}
+
+		public static LatoolNet.Complex Pow(LatoolNet.Complex @base, LatoolNet.Complex power)
+		{
+			System.Numerics.Complex result = System.Numerics.Complex.Pow(new System.Numerics.Complex(@base.m_real, @base.m_imag), new System.Numerics.Complex(power.m_real, power.m_imag));
+			return new LatoolNet.Complex(result.Real, result.Imaginary);
+		}
+
+		public static LatoolNet.Complex Conj(LatoolNet.Complex c)
+		{
+			return new LatoolNet.Complex(c.m_real, -c.m_imag);
+		}
+
 		public static LatoolNet.Complex operator *(LatoolNet.Complex lhs, double d)
 		{
 			LatoolNet.Complex complex;
@@ -258,6 +290,41 @@ namespace LatoolNet
 			return new LatoolNet.DoubleGeneralMatrix(this);
 		}
 
+		public virtual unsafe void Factorize()
+		{
+			Lapack.Check(Lapack.LAPACKE_dgetrf(Lapack.ColMajor, this.m_rownum, this.m_colnum, this.dat, this.m_rownum, this.ipiv), Lapack.Singular);
+			this.m_isFactorized = true;
+		}
+
+		public virtual unsafe void Solve(IMatrix b)
+		{
+			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			Lapack.Check(Lapack.LAPACKE_dgetrs(Lapack.ColMajor, Lapack.NoTrans, this.m_rownum, x.m_colnum, this.dat, this.m_rownum, this.ipiv, x.dat, x.m_rownum), Lapack.Singular);
+		}
+
+		public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
+		{
+			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			Lapack.Check(Lapack.LAPACKE_dgesv(Lapack.ColMajor, this.m_rownum, x.m_colnum, this.dat, this.m_rownum, this.ipiv, x.dat, x.m_rownum), Lapack.Singular);
+			this.m_isFactorized = true;
+		}
+
+		public virtual unsafe void Invert()
+		{
+			Lapack.Check(Lapack.LAPACKE_dgetri(Lapack.ColMajor, this.m_rownum, this.dat, this.m_rownum, this.ipiv), Lapack.Singular);
+			this.m_isFactorized = false;
+		}
+
+		/// <summary>
+		/// Least squares solution of op(A) x = b by QR (dgels); b receives x in its first rows.
+		/// </summary>
+		public virtual unsafe void SolveLeastSquare(byte trans, IDoubleMatrix b)
+		{
+			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			Lapack.Check(Lapack.LAPACKE_dgels(Lapack.ColMajor, trans, this.m_rownum, this.m_colnum, x.m_colnum, this.dat, this.m_rownum, x.dat, x.m_rownum), "The matrix does not have full rank.");
+			this.m_isFactorized = false;
+		}
+
 		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			if (disposing)
@@ -448,6 +515,24 @@ namespace LatoolNet
 			return new LatoolNet.DoubleGeneralTridiagonalMatrix(this);
 		}
 
+		public virtual unsafe void Factorize()
+		{
+			Lapack.Check(Lapack.LAPACKE_dgttrf(this.m_rownum, this.dl, this.d, this.du, this.du2, this.ipiv), Lapack.Singular);
+			this.m_isFactorized = true;
+		}
+
+		public virtual unsafe void Solve(IMatrix b)
+		{
+			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			Lapack.Check(Lapack.LAPACKE_dgttrs(Lapack.ColMajor, Lapack.NoTrans, this.m_rownum, x.ColNum, this.dl, this.d, this.du, this.du2, this.ipiv, x.dat, x.RowNum), Lapack.Singular);
+		}
+
+		public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
+		{
+			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			Lapack.Check(Lapack.LAPACKE_dgtsv(Lapack.ColMajor, this.m_rownum, x.ColNum, this.dl, this.d, this.du, x.dat, x.RowNum), Lapack.Singular);
+		}
+
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			if (disposing)
@@ -597,6 +682,25 @@ namespace LatoolNet
 			return new LatoolNet.DoubleGeneralBandMatrix(this);
 		}
 
+		public virtual unsafe void Factorize()
+		{
+			Lapack.Check(Lapack.LAPACKE_dgbtrf(Lapack.ColMajor, this.m_rownum, this.m_colnum, this.m_kl, this.m_ku, this.ab, this.m_ldab, this.ipiv), Lapack.Singular);
+			this.m_isFactorized = true;
+		}
+
+		public virtual unsafe void Solve(IMatrix b)
+		{
+			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			Lapack.Check(Lapack.LAPACKE_dgbtrs(Lapack.ColMajor, Lapack.NoTrans, this.m_rownum, this.m_kl, this.m_ku, x.ColNum, this.ab, this.m_ldab, this.ipiv, x.dat, x.RowNum), Lapack.Singular);
+		}
+
+		public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
+		{
+			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			Lapack.Check(Lapack.LAPACKE_dgbsv(Lapack.ColMajor, this.m_rownum, this.m_kl, this.m_ku, x.ColNum, this.ab, this.m_ldab, this.ipiv, x.dat, x.RowNum), Lapack.Singular);
+			this.m_isFactorized = true;
+		}
+
 		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
 			if (disposing)
@@ -740,6 +844,46 @@ namespace LatoolNet
 		public virtual LatoolNet.IDoubleMatrix Clone()
 		{
 			return new LatoolNet.DoubleSymmetricMatrix(this);
+		}
+
+		/// <summary>
+		/// Runs the positive definite routine while the matrix is taken as positive definite;
+		/// once LAPACK finds that it is not, restores the elements and runs the indefinite one.
+		/// </summary>
+		private unsafe void Factorize(Func<int> positiveDefinite, Func<int> indefinite)
+		{
+			int num = (this.m_rownum + 1) * this.m_rownum / 2;
+			double[] orig = new Span<double>(this.a, num).ToArray();
+			if (!this.m_isPositiveDefinite || positiveDefinite() > 0)
+			{
+				orig.CopyTo(new Span<double>(this.a, num));
+				this.m_isPositiveDefinite = false;
+				Lapack.Check(indefinite(), Lapack.Singular);
+			}
+			this.m_isFactorized = true;
+		}
+
+		public virtual unsafe void Factorize()
+		{
+			this.Factorize(() => Lapack.LAPACKE_dpptrf(Lapack.ColMajor, Lapack.Upper, this.m_rownum, this.a), () => Lapack.LAPACKE_dsptrf(Lapack.ColMajor, Lapack.Upper, this.m_rownum, this.a, this.ipiv));
+		}
+
+		public virtual unsafe void Solve(IMatrix b)
+		{
+			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			Lapack.Check(this.m_isPositiveDefinite ? Lapack.LAPACKE_dpptrs(Lapack.ColMajor, Lapack.Upper, this.m_rownum, x.ColNum, this.a, x.dat, x.RowNum) : Lapack.LAPACKE_dsptrs(Lapack.ColMajor, Lapack.Upper, this.m_rownum, x.ColNum, this.a, this.ipiv, x.dat, x.RowNum), Lapack.Singular);
+		}
+
+		public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
+		{
+			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			this.Factorize(() => Lapack.LAPACKE_dppsv(Lapack.ColMajor, Lapack.Upper, this.m_rownum, x.ColNum, this.a, x.dat, x.RowNum), () => Lapack.LAPACKE_dspsv(Lapack.ColMajor, Lapack.Upper, this.m_rownum, x.ColNum, this.a, this.ipiv, x.dat, x.RowNum));
+		}
+
+		public virtual unsafe void Invert()
+		{
+			Lapack.Check(this.m_isPositiveDefinite ? Lapack.LAPACKE_dpptri(Lapack.ColMajor, Lapack.Upper, this.m_rownum, this.a) : Lapack.LAPACKE_dsptri(Lapack.ColMajor, Lapack.Upper, this.m_rownum, this.a, this.ipiv), Lapack.Singular);
+			this.m_isFactorized = false;
 		}
 
 		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -898,6 +1042,25 @@ namespace LatoolNet
 		public virtual LatoolNet.IDoubleMatrix Clone()
 		{
 			return new LatoolNet.DoubleSymmetricTridiagonalMatrix(this);
+		}
+
+		public virtual unsafe void Factorize()
+		{
+			Lapack.Check(Lapack.LAPACKE_dpttrf(this.m_rownum, this.d, this.e), Lapack.NotPositiveDefinite);
+			this.m_isFactorized = true;
+		}
+
+		public virtual unsafe void Solve(IMatrix b)
+		{
+			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			Lapack.Check(Lapack.LAPACKE_dpttrs(Lapack.ColMajor, this.m_rownum, x.ColNum, this.d, this.e, x.dat, x.RowNum), Lapack.NotPositiveDefinite);
+		}
+
+		public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
+		{
+			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			Lapack.Check(Lapack.LAPACKE_dptsv(Lapack.ColMajor, this.m_rownum, x.ColNum, this.d, this.e, x.dat, x.RowNum), Lapack.NotPositiveDefinite);
+			this.m_isFactorized = true;
 		}
 
 		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

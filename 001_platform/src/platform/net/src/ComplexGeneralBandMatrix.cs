@@ -60,6 +60,22 @@ namespace LatoolNet
             m_isFactorized = false;
         }
 
+        unsafe ComplexGeneralBandMatrix(ComplexGeneralBandMatrix orig)
+        {
+            m_rownum = orig.m_rownum;
+            m_colnum = orig.m_colnum;
+            m_ku = orig.m_ku;
+            m_kl = orig.m_kl;
+            m_ldab = orig.m_ldab;
+            ab = (doublecomplex*)Marshal.AllocHGlobal(m_ldab * m_rownum * sizeof(doublecomplex));
+            for (int i = 0; i < m_ldab * m_rownum; ++i)
+            {
+                ab[i] = orig.ab[i];
+            }
+            ipiv = (int[])orig.ipiv.Clone();
+            m_isFactorized = orig.m_isFactorized;
+        }
+
 
 
 
@@ -82,6 +98,34 @@ namespace LatoolNet
             get { return m_colnum; }
         }
 
+        public unsafe Complex this[int i, int j]
+        {
+            get
+            {
+                if (j - i > m_ku || i - j > m_kl)
+                {
+                    return new Complex(0.0, 0.0);
+                }
+                doublecomplex tmpAb = ab[(m_ldab - 1) * j + m_kl + m_ku + i];
+                return new Complex(tmpAb.dr, tmpAb.di);
+            }
+
+            set
+            {
+                if (j - i > m_ku || i - j > m_kl)
+                {
+                    if (value.Real == 0.0 && value.Imag == 0.0)
+                    {
+                        return;
+                    }
+                    throw new LatoolException("Value " + value.ToString() + " doesn't fit to (" + i + ", " + j + ")");
+                }
+                ab[(m_ldab - 1) * j + m_kl + m_ku + i].dr = value.Real;
+                ab[(m_ldab - 1) * j + m_kl + m_ku + i].di = value.Imag;
+                m_isFactorized = false;
+            }
+        }
+
         public MatrixType Type
         {
             get { return MatrixType.ComplexGeneralBand; }
@@ -96,6 +140,25 @@ namespace LatoolNet
         public void Invert()
         {
             throw new LatoolException("Inversion for gengeral band matrix is not supported by lapack.");
+        }
+
+        public unsafe void Factorize()
+        {
+            Lapack.Check(Lapack.LAPACKE_zgbtrf(Lapack.ColMajor, m_rownum, m_colnum, m_kl, m_ku, ab, m_ldab, ipiv), Lapack.Singular);
+            m_isFactorized = true;
+        }
+
+        public unsafe void Solve(IMatrix b)
+        {
+            ComplexGeneralMatrix x = (ComplexGeneralMatrix)b;
+            Lapack.Check(Lapack.LAPACKE_zgbtrs(Lapack.ColMajor, Lapack.NoTrans, m_rownum, m_kl, m_ku, x.ColNum, ab, m_ldab, ipiv, x.dat, x.RowNum), Lapack.Singular);
+        }
+
+        public unsafe void SolveWithSimpleDriver(IMatrix b)
+        {
+            ComplexGeneralMatrix x = (ComplexGeneralMatrix)b;
+            Lapack.Check(Lapack.LAPACKE_zgbsv(Lapack.ColMajor, m_rownum, m_kl, m_ku, x.ColNum, ab, m_ldab, ipiv, x.dat, x.RowNum), Lapack.Singular);
+            m_isFactorized = true;
         }
         #endregion
 

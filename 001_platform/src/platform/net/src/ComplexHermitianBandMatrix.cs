@@ -69,6 +69,22 @@ namespace LatoolNet
             m_isFactorized = false;
         }
 
+        unsafe ComplexHermitianBandMatrix(ComplexHermitianBandMatrix orig)
+        {
+            m_rownum = orig.m_rownum;
+            m_colnum = orig.m_colnum;
+            m_ku = orig.m_ku;
+            m_kl = orig.m_kl;
+            int sizeOfAP = (m_ku + 1) * m_rownum;
+            ap = (doublecomplex*)Marshal.AllocHGlobal(sizeOfAP * sizeof(doublecomplex));
+            for (int i = 0; i < sizeOfAP; ++i)
+            {
+                ap[i] = orig.ap[i];
+            }
+            ipiv = (int[])orig.ipiv.Clone();
+            m_isFactorized = orig.m_isFactorized;
+        }
+
 
 
         #region IMatrix インターフェースの実装
@@ -144,6 +160,25 @@ namespace LatoolNet
         public void Invert()
         {
             throw new LatoolException("Inversion of banded matrix is not supported by LAPACK.");
+        }
+
+        public unsafe void Factorize()
+        {
+            Lapack.Check(Lapack.LAPACKE_zpbtrf(Lapack.ColMajor, Lapack.Upper, m_rownum, m_ku, ap, m_ku + 1), Lapack.NotPositiveDefinite);
+            m_isFactorized = true;
+        }
+
+        public unsafe void Solve(IMatrix b)
+        {
+            ComplexGeneralMatrix x = (ComplexGeneralMatrix)b;
+            Lapack.Check(Lapack.LAPACKE_zpbtrs(Lapack.ColMajor, Lapack.Upper, m_rownum, m_ku, x.ColNum, ap, m_ku + 1, x.dat, x.RowNum), Lapack.NotPositiveDefinite);
+        }
+
+        public unsafe void SolveWithSimpleDriver(IMatrix b)
+        {
+            ComplexGeneralMatrix x = (ComplexGeneralMatrix)b;
+            Lapack.Check(Lapack.LAPACKE_zpbsv(Lapack.ColMajor, Lapack.Upper, m_rownum, m_ku, x.ColNum, ap, m_ku + 1, x.dat, x.RowNum), Lapack.NotPositiveDefinite);
+            m_isFactorized = true;
         }
 
         #region IDisosable の実装

@@ -79,6 +79,25 @@ namespace LatoolNet
 
         }
 
+        unsafe ComplexHermitianTridiagonalMatrix(ComplexHermitianTridiagonalMatrix orig)
+        {
+            m_rownum = orig.m_rownum;
+            m_colnum = orig.m_colnum;
+            d = (double*)Marshal.AllocHGlobal(m_rownum * sizeof(double));
+            e = (doublecomplex*)Marshal.AllocHGlobal((m_rownum - 1) * sizeof(doublecomplex));
+            for (int i = 0; i < m_rownum; ++i)
+            {
+                d[i] = orig.d[i];
+            }
+            for (int i = 0; i < m_rownum - 1; ++i)
+            {
+                e[i] = orig.e[i];
+            }
+            ipiv = (int[])orig.ipiv.Clone();
+            m_isFactorized = orig.m_isFactorized;
+            m_isPositiveDefinite = orig.m_isPositiveDefinite;
+        }
+
         #region IMatrix インターフェースの実装
         public IComplexMatrix Clone()
         {
@@ -174,6 +193,18 @@ namespace LatoolNet
         public void Invert()
         {
             throw new LatoolException("Inversion of tridiagonal matrix is not supported by LAPACK.");
+        }
+
+        public unsafe void Factorize()
+        {
+            Lapack.Check(Lapack.LAPACKE_zpttrf(m_rownum, d, e), Lapack.NotPositiveDefinite);
+            m_isFactorized = true;
+        }
+
+        public unsafe void Solve(IMatrix b)
+        {
+            ComplexGeneralMatrix x = (ComplexGeneralMatrix)b;
+            Lapack.Check(Lapack.LAPACKE_zpttrs(Lapack.ColMajor, Lapack.Lower, m_rownum, x.ColNum, d, e, x.dat, x.RowNum), Lapack.NotPositiveDefinite);
         }
 
         public void SolveWithSimpleDriver( IMatrix b )

@@ -8,7 +8,7 @@ namespace LatoolNet
 
         public static void Solve(Matrix a, Matrix b)
         {
-            if (a.Type == MatrixType.General && b.Type == MatrixType.General)
+            if (a.Type == MatrixType.DoubleGeneral && b.Type == MatrixType.DoubleGeneral)
             {
                 DoubleGeneralMatrix aInternalMat = (DoubleGeneralMatrix)(a.GetInternalMatrix());
                 aInternalMat.SolveLeastSquare( 78, b.GetInternalMatrix());

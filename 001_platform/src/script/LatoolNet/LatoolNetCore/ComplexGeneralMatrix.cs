@@ -17,21 +17,39 @@ namespace LatoolNet
 
             ulong num = (ulong) (rownum * colnum);
             ulong num2 = (ulong) (((uint) num) << 4);
-            dat = (doublecomplex*) Module1.mb(((uint) num2));
+            dat = (doublecomplex*) NativeHeap.Allocate(((uint) num2));
             int num3 = (int) num;
             for (int i = 0; i < num3; i++)
             {
                 *(double*)(dat + i) = 0;
                 *((double*)(dat + i) + 1) = 0;
             }
-            ipiv = (int*) (Module1.mb((((uint) rownum) << 2)));
+            ipiv = (int*) (NativeHeap.Allocate((((uint) rownum) << 2)));
             m_isFactorized = false;
+        }
+
+        unsafe ComplexGeneralMatrix(ComplexGeneralMatrix orig)
+        {
+            m_rownum = orig.m_rownum;
+            m_colnum = orig.m_colnum;
+            int num = m_rownum * m_colnum;
+            dat = (doublecomplex*)NativeHeap.Allocate((uint)num << 4);
+            for (int i = 0; i < num; i++)
+            {
+                dat[i] = orig.dat[i];
+            }
+            ipiv = (int*)NativeHeap.Allocate((uint)m_rownum << 2);
+            for (int i = 0; i < m_rownum; i++)
+            {
+                ipiv[i] = orig.ipiv[i];
+            }
+            m_isFactorized = orig.m_isFactorized;
         }
 
         unsafe void FreeBuffers()
         {
-            Module1.ma((void*) dat);
-            Module1.ma((void*)ipiv);
+            NativeHeap.Free((void*) dat);
+            NativeHeap.Free((void*)ipiv);
         }
 
         public virtual IComplexMatrix Clone()
@@ -66,6 +84,13 @@ namespace LatoolNet
 
                 return val;
             }
+            set
+            {
+                doublecomplex* dc = dat + (m_rownum * j + i);
+                dc->dr = value.Real;
+                dc->di = value.Imag;
+                m_isFactorized = false;
+            }
         }
 
         public virtual MatrixType Type
@@ -84,12 +109,37 @@ namespace LatoolNet
             }
         }
 
+        public virtual unsafe void Factorize()
+        {
+            Lapack.Check(Lapack.LAPACKE_zgetrf(Lapack.ColMajor, m_rownum, m_colnum, dat, m_rownum, ipiv), Lapack.Singular);
+            m_isFactorized = true;
+        }
+
+        public virtual unsafe void Solve(IMatrix b)
+        {
+            ComplexGeneralMatrix x = (ComplexGeneralMatrix)b;
+            Lapack.Check(Lapack.LAPACKE_zgetrs(Lapack.ColMajor, Lapack.NoTrans, m_rownum, x.m_colnum, dat, m_rownum, ipiv, x.dat, x.m_rownum), Lapack.Singular);
+        }
+
+        public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
+        {
+            ComplexGeneralMatrix x = (ComplexGeneralMatrix)b;
+            Lapack.Check(Lapack.LAPACKE_zgesv(Lapack.ColMajor, m_rownum, x.m_colnum, dat, m_rownum, ipiv, x.dat, x.m_rownum), Lapack.Singular);
+            m_isFactorized = true;
+        }
+
+        public virtual unsafe void Invert()
+        {
+            Lapack.Check(Lapack.LAPACKE_zgetri(Lapack.ColMajor, m_rownum, dat, m_rownum, ipiv), Lapack.Singular);
+            m_isFactorized = false;
+        }
+
         protected virtual unsafe void Dispose(bool disposing)
         {
             if (disposing)
             {
-                Module1.ma((void*)dat);
-                Module1.ma((void*)ipiv);
+                NativeHeap.Free((void*)dat);
+                NativeHeap.Free((void*)ipiv);
             }
         }
 

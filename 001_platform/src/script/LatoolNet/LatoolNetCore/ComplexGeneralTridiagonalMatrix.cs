@@ -20,15 +20,15 @@ namespace LatoolNet
             m_colnum = colnum;
 
             int size = (rownum * 16);
-            d = (doublecomplex*)(Module1.mb(((uint)size)));
+            d = (doublecomplex*)(NativeHeap.Allocate(((uint)size)));
             for (int i = 0; i < rownum; i++)
             {
                 *(double*)(d + i) = 0;
                 *((double*)(d + i) + 1) = 0;
             }
             // Sub and super diagonals hold one element less than the diagonal.
-            du = (doublecomplex*)(Module1.mb((uint)((rownum - 1) * 16)));
-            dl = (doublecomplex*)(Module1.mb((uint)((rownum - 1) * 16)));
+            du = (doublecomplex*)(NativeHeap.Allocate((uint)((rownum - 1) * 16)));
+            dl = (doublecomplex*)(NativeHeap.Allocate((uint)((rownum - 1) * 16)));
             for (int i = 0; i < (rownum - 1); i++)
             {
                 *(double*)(dl + i) = 0;
@@ -36,18 +36,44 @@ namespace LatoolNet
                 *(double*)(du + i) = 0;
                 *((double*)(du + i) + 1) = 0;
             }
-            du2 = (doublecomplex*)(Module1.mb((uint)((rownum - 2) * 16)));
-            ipiv = (int*)(Module1.mb((((uint)rownum) << 2)));
+            du2 = (doublecomplex*)(NativeHeap.Allocate((uint)((rownum - 2) * 16)));
+            ipiv = (int*)(NativeHeap.Allocate((((uint)rownum) << 2)));
             m_isFactorized = false;
+        }
+
+        unsafe ComplexGeneralTridiagonalMatrix(ComplexGeneralTridiagonalMatrix orig)
+        {
+            m_rownum = orig.m_rownum;
+            m_colnum = orig.m_colnum;
+            d = (doublecomplex*)(NativeHeap.Allocate((uint)(m_rownum * 16)));
+            du = (doublecomplex*)(NativeHeap.Allocate((uint)((m_rownum - 1) * 16)));
+            dl = (doublecomplex*)(NativeHeap.Allocate((uint)((m_rownum - 1) * 16)));
+            du2 = (doublecomplex*)(NativeHeap.Allocate((uint)((m_rownum - 2) * 16)));
+            ipiv = (int*)(NativeHeap.Allocate((((uint)m_rownum) << 2)));
+            for (int i = 0; i < m_rownum; i++)
+            {
+                d[i] = orig.d[i];
+                ipiv[i] = orig.ipiv[i];
+            }
+            for (int i = 0; i < (m_rownum - 1); i++)
+            {
+                du[i] = orig.du[i];
+                dl[i] = orig.dl[i];
+            }
+            for (int i = 0; i < (m_rownum - 2); i++)
+            {
+                du2[i] = orig.du2[i];
+            }
+            m_isFactorized = orig.m_isFactorized;
         }
 
         unsafe void FreeBuffers()
         {
-            Module1.ma((void*)d);
-            Module1.ma((void*)du);
-            Module1.ma((void*)dl);
-            Module1.ma((void*)du2);
-            Module1.ma((void*)ipiv);
+            NativeHeap.Free((void*)d);
+            NativeHeap.Free((void*)du);
+            NativeHeap.Free((void*)dl);
+            NativeHeap.Free((void*)du2);
+            NativeHeap.Free((void*)ipiv);
 
         }
 
@@ -172,6 +198,24 @@ namespace LatoolNet
         public virtual void Invert()
         {
             throw new LatoolException("Inversion for gengeral tridiagonal matrix is not supported by lapack.");
+        }
+
+        public virtual unsafe void Factorize()
+        {
+            Lapack.Check(Lapack.LAPACKE_zgttrf(m_rownum, dl, d, du, du2, ipiv), Lapack.Singular);
+            m_isFactorized = true;
+        }
+
+        public virtual unsafe void Solve(IMatrix b)
+        {
+            ComplexGeneralMatrix x = (ComplexGeneralMatrix)b;
+            Lapack.Check(Lapack.LAPACKE_zgttrs(Lapack.ColMajor, Lapack.NoTrans, m_rownum, x.ColNum, dl, d, du, du2, ipiv, x.dat, x.RowNum), Lapack.Singular);
+        }
+
+        public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
+        {
+            ComplexGeneralMatrix x = (ComplexGeneralMatrix)b;
+            Lapack.Check(Lapack.LAPACKE_zgtsv(Lapack.ColMajor, m_rownum, x.ColNum, dl, d, du, x.dat, x.RowNum), Lapack.Singular);
         }
 
         /// <summary>

@@ -27,12 +27,12 @@ namespace LatoolNet
                 m_kl = subnum;
                 int i;
                 int num3 = ((supernum + 1) * rownum);
-                ap = (double*)(Module1.mb((((uint)num3) << 3)));
+                ap = (double*)(NativeHeap.Allocate((((uint)num3) << 3)));
                 for (i = 0; i < num3; i++)
                 {
                     ap[i] = 0;
                 }
-                ipiv = (int*)(Module1.mb((((uint)rownum) << 2)));
+                ipiv = (int*)(NativeHeap.Allocate((((uint)rownum) << 2)));
                 m_isFactorized = false;
             }
             else
@@ -51,12 +51,12 @@ namespace LatoolNet
             m_kl = orig.m_kl;
             int num2 = (ku + 1) * rownum;
             uint size = ((uint) num2) << 3;
-            ap = (double*)(Module1.mb(size));
+            ap = (double*)(NativeHeap.Allocate(size));
             for (int i = 0; i < num2; ++i)
             {
                 (ap)[i] = orig.ap[i];
             }
-            ipiv = (int*)Module1.mb((((uint)m_rownum) << 2));
+            ipiv = (int*)NativeHeap.Allocate((((uint)m_rownum) << 2));
             for (int i = 0; i < m_rownum; ++i)
             {
                 (ipiv)[i] = orig.ipiv[i];
@@ -66,7 +66,7 @@ namespace LatoolNet
 
         unsafe void FreeBuffers()
         {
-            Module1.ma((void*)ap);
+            NativeHeap.Free((void*)ap);
         }
 
         /// <summary>
@@ -179,6 +179,25 @@ namespace LatoolNet
             throw new LatoolException("Inversion of banded matrix is not supported by LAPACK.");
         }
 
+        public virtual unsafe void Factorize()
+        {
+            Lapack.Check(Lapack.LAPACKE_dpbtrf(Lapack.ColMajor, Lapack.Upper, m_rownum, m_ku, ap, m_ku + 1), Lapack.NotPositiveDefinite);
+            m_isFactorized = true;
+        }
+
+        public virtual unsafe void Solve(IMatrix b)
+        {
+            DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
+            Lapack.Check(Lapack.LAPACKE_dpbtrs(Lapack.ColMajor, Lapack.Upper, m_rownum, m_ku, x.ColNum, ap, m_ku + 1, x.dat, x.RowNum), Lapack.NotPositiveDefinite);
+        }
+
+        public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
+        {
+            DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
+            Lapack.Check(Lapack.LAPACKE_dpbsv(Lapack.ColMajor, Lapack.Upper, m_rownum, m_ku, x.ColNum, ap, m_ku + 1, x.dat, x.RowNum), Lapack.NotPositiveDefinite);
+            m_isFactorized = true;
+        }
+
         /// <summary>
         /// Dispose()
         /// </summary>
@@ -190,7 +209,7 @@ namespace LatoolNet
         {
             if (disposing)
             {
-                Module1.ma((void*)ap);
+                NativeHeap.Free((void*)ap);
             }
         }
 
