@@ -175,6 +175,28 @@ namespace LatoolNet.Tests
         }
 
         [Fact]
+        public void HermitianBandAndTridiagonalConjugateTheMirroredElement()
+        {
+            foreach (ComplexMatrix a in new ComplexMatrix[] { Hermitian()[1], Hermitian()[2] })
+            {
+                a[0, 1] = C(1, 2);
+                AssertNear(C(1, 2), a[0, 1]);
+                AssertNear(C(1, -2), a[1, 0]);
+            }
+
+            ComplexMatrix band = Fill(Hermitian()[2], true, true);
+            ComplexMatrix b = RightHandSide();
+            LinearEquation.Solve(band, b);
+            AssertSolution(b);
+
+            ComplexMatrix tridiagonal = Fill(Hermitian()[1], true, false);
+            LinearEquation.Factorize(tridiagonal);
+            b = RightHandSide();
+            LinearEquation.Solve(tridiagonal, b);
+            AssertSolution(b);
+        }
+
+        [Fact]
         public void ErrorPaths()
         {
             ComplexMatrix tridiagonal = Fill(Hermitian()[1], false, true);

@@ -68,6 +68,23 @@ namespace LatoolNet.Tests
         }
 
         [Fact]
+        public void SymmetricAndHermitianBandsHoldEverySuperDiagonal()
+        {
+            // Pentadiagonal: x = (1, 2, 3, 4) gives b = (11, 20, 25, 29).
+            Matrix a = Fill(new Matrix(4, 4, MatrixType.DoubleSymmetricBand, 2, 2), new double[,] { { 6, 1, 1, 0 }, { 1, 6, 1, 1 }, { 1, 1, 6, 1 }, { 0, 1, 1, 6 } });
+            Assert.Equal(1, a[0, 2]);
+            Assert.Equal(1, a[3, 1]);
+            Assert.Equal(0, a[0, 3]);
+            Matrix b = Column(11, 20, 25, 29);
+            LinearEquation.Solve(a, b);
+            AssertColumn(b, 1, 2, 3, 4);
+
+            ComplexMatrix hermitian = new ComplexMatrix(3, 3, MatrixType.ComplexHermitianBand, 2, 2);
+            hermitian[0, 2] = new Complex(5, 0);
+            Assert.Equal(5, hermitian[0, 2].Real);
+        }
+
+        [Fact]
         public void FactorizeOnceThenSolveManyRightHandSides()
         {
             foreach (Matrix a in new Matrix[] { new Matrix(3, 3), new Matrix(3, 3, 3), new Matrix(3, 3, 1, 1), new Matrix(3, 3, MatrixType.DoubleSymmetric), new Matrix(3, 3, MatrixType.DoubleSymmetricTridiagonal), new Matrix(3, 3, MatrixType.DoubleSymmetricBand, 1, 1) })

@@ -108,18 +108,20 @@ namespace LatoolNet
         {
             get
             {
+                bool isConjugated = false;
                 if (i > j)
                 {
                     int tmp = i;
                     i = j;
                     j = tmp;
+                    isConjugated = true;
                 }
 
-                if (i == j || j == i + 1)
+                if (j - i <= m_ku)
                 {
                     doublecomplex tmpAp = ap[m_ku * (j + 1) + i];
                     Complex retValue = new Complex(tmpAp.dr, tmpAp.di);
-                    return retValue;
+                    return isConjugated ? Complex.Conj(retValue) : retValue;
                 }
                 else
                 {
@@ -135,9 +137,10 @@ namespace LatoolNet
                     int tmp = i;
                     i = j;
                     j = tmp;
+                    value = Complex.Conj(value);
                 }
 
-                if (i == j || j == i + 1)
+                if (j - i <= m_ku)
                 {
                     ap[m_ku * (j + 1) + i].dr = value.Real;
                     ap[m_ku * (j + 1) + i].di = value.Imag;

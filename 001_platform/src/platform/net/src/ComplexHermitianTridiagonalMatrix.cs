@@ -135,7 +135,7 @@ namespace LatoolNet
                 else if (j == i + 1)
                 {
                     doublecomplex tmpEcomplex = e[i];
-                    Complex retValue = new Complex(tmpEcomplex.dr, tmpEcomplex.di);
+                    Complex retValue = new Complex(tmpEcomplex.dr, -tmpEcomplex.di);
 
                     return retValue;
                 }
@@ -164,7 +164,7 @@ namespace LatoolNet
                 else if( j == i + 1 )
                 {
                     e[i].dr = value.Real;
-                    e[i].di = value.Imag;
+                    e[i].di = -value.Imag;
                 }
                 else
                 {

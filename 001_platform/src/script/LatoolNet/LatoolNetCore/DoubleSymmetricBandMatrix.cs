@@ -124,7 +124,7 @@ namespace LatoolNet
                     i = j;
                     j = wkval;
                 }
-                if ((i != j) && (j != (i + 1)))
+                if (j - i > m_ku)
                 {
                     return 0;
                 }
@@ -139,7 +139,7 @@ namespace LatoolNet
                     i = j;
                     j = wkval;
                 }
-                if ((i == j) || (j == (i + 1)))
+                if (j - i <= m_ku)
                 {
                     ap[((j + 1) * m_ku) + i] = value;
                     m_isFactorized = false;
