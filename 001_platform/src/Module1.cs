@@ -527,10 +527,10 @@ namespace LatoolNet
 			Lapack.Check(Lapack.LAPACKE_dgttrs(Lapack.ColMajor, Lapack.NoTrans, this.m_rownum, x.ColNum, this.dl, this.d, this.du, this.du2, this.ipiv, x.dat, x.RowNum), Lapack.Singular);
 		}
 
-		public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
+		public virtual void SolveWithSimpleDriver(IMatrix b)
 		{
-			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
-			Lapack.Check(Lapack.LAPACKE_dgtsv(Lapack.ColMajor, this.m_rownum, x.ColNum, this.dl, this.d, this.du, x.dat, x.RowNum), Lapack.Singular);
+			this.Factorize();
+			this.Solve(b);
 		}
 
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

@@ -109,6 +109,50 @@ namespace LatoolNet.Tests
         }
 
         [Fact]
+        public void GeneralTridiagonalSolvesTwiceWithTheSameMatrix()
+        {
+            // Diagonal 4, above it -1, below it 1: x = (1, ..., 1) gives b = (3, 4, 4, 4, 4, 5),
+            // x = (1, 2, ..., 6) gives b = (2, 6, 10, 14, 18, 29).
+            Matrix a = new Matrix(6, 6, 3);
+            ComplexMatrix c = new ComplexMatrix(6, 6, 3);
+            for (int i = 0; i < 6; i++)
+            {
+                a[i, i] = 4;
+                c[i, i] = new Complex(4, 0);
+                if (i > 0)
+                {
+                    a[i, i - 1] = 1;
+                    c[i, i - 1] = new Complex(1, 0);
+                    a[i - 1, i] = -1;
+                    c[i - 1, i] = new Complex(0, 1);
+                }
+            }
+            Matrix b = Column(3, 4, 4, 4, 4, 5);
+            LinearEquation.Solve(a, b);
+            AssertColumn(b, 1, 1, 1, 1, 1, 1);
+            b = Column(2, 6, 10, 14, 18, 29);
+            LinearEquation.Solve(a, b);
+            AssertColumn(b, 1, 2, 3, 4, 5, 6);
+
+            // Above the diagonal i instead: x = (1, ..., 1) gives b = (4+i, 5+i, ..., 5+i, 5),
+            // x = (0, 0, 1, 0, 0, 0) gives the third column (0, i, 4, 1, 0, 0).
+            for (int round = 0; round < 2; round++)
+            {
+                ComplexMatrix x = new ComplexMatrix(6, 1);
+                for (int i = 0; i < 6; i++)
+                {
+                    x[i, 0] = round == 0 ? new Complex(i == 5 ? 5 : i == 0 ? 4 : 5, i == 5 ? 0 : 1) : new Complex(i == 2 ? 4 : i == 3 ? 1 : 0, i == 1 ? 1 : 0);
+                }
+                LinearEquation.Solve(c, x);
+                for (int i = 0; i < 6; i++)
+                {
+                    Assert.Equal(round == 0 || i == 2 ? 1 : 0, x[i, 0].Real, 10);
+                    Assert.Equal(0, x[i, 0].Imag, 10);
+                }
+            }
+        }
+
+        [Fact]
         public void ObsoleteLUFactorizationSolvesTheSame()
         {
             Matrix a = Fill(new Matrix(3, 3), s_symmetric);

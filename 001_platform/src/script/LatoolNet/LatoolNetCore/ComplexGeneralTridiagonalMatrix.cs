@@ -212,10 +212,10 @@ namespace LatoolNet
             Lapack.Check(Lapack.LAPACKE_zgttrs(Lapack.ColMajor, Lapack.NoTrans, m_rownum, x.ColNum, dl, d, du, du2, ipiv, x.dat, x.RowNum), Lapack.Singular);
         }
 
-        public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
+        public virtual void SolveWithSimpleDriver(IMatrix b)
         {
-            ComplexGeneralMatrix x = (ComplexGeneralMatrix)b;
-            Lapack.Check(Lapack.LAPACKE_zgtsv(Lapack.ColMajor, m_rownum, x.ColNum, dl, d, du, x.dat, x.RowNum), Lapack.Singular);
+            Factorize();
+            Solve(b);
         }
 
         /// <summary>

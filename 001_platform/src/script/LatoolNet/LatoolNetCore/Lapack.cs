@@ -47,10 +47,8 @@ namespace LatoolNet
         // General tridiagonal
         [DllImport(Library)] public static extern int LAPACKE_dgttrf(int n, double* dl, double* d, double* du, double* du2, int* ipiv);
         [DllImport(Library)] public static extern int LAPACKE_dgttrs(int layout, byte trans, int n, int nrhs, double* dl, double* d, double* du, double* du2, int* ipiv, double* b, int ldb);
-        [DllImport(Library)] public static extern int LAPACKE_dgtsv(int layout, int n, int nrhs, double* dl, double* d, double* du, double* b, int ldb);
         [DllImport(Library)] public static extern int LAPACKE_zgttrf(int n, doublecomplex* dl, doublecomplex* d, doublecomplex* du, doublecomplex* du2, int* ipiv);
         [DllImport(Library)] public static extern int LAPACKE_zgttrs(int layout, byte trans, int n, int nrhs, doublecomplex* dl, doublecomplex* d, doublecomplex* du, doublecomplex* du2, int* ipiv, doublecomplex* b, int ldb);
-        [DllImport(Library)] public static extern int LAPACKE_zgtsv(int layout, int n, int nrhs, doublecomplex* dl, doublecomplex* d, doublecomplex* du, doublecomplex* b, int ldb);
 
         // General band
         [DllImport(Library)] public static extern int LAPACKE_dgbtrf(int layout, int m, int n, int kl, int ku, double* ab, int ldab, int* ipiv);
