@@ -330,7 +330,9 @@ namespace LatoolNet
 			if (disposing)
 			{
 				NativeHeap.Free((void*)this.dat);
+				this.dat = null;
 				NativeHeap.Free((void*)this.ipiv);
+				this.ipiv = null;
 			}
 		}
 
@@ -456,13 +458,14 @@ namespace LatoolNet
 				this.d[k] = 0;
 			}
 			uint offCount = (uint)(rownum - 1);
-			this.du = (double*)NativeHeap.Allocate(offCount <= 0x1fffffffu ? offCount << 3 : uint.MaxValue);
+			this.du = (double*)NativeHeap.Allocate((uint)rownum <= 0x1fffffffu ? (uint)rownum << 3 : uint.MaxValue);
 			this.dl = (double*)NativeHeap.Allocate(offCount <= 0x1fffffffu ? offCount << 3 : uint.MaxValue);
 			for (int k = 0; k < rownum - 1; k++)
 			{
 				this.du[k] = 0;
 				this.dl[k] = 0;
 			}
+			this.du[rownum - 1] = 0;
 			uint du2Count = (uint)(rownum - 2);
 			this.du2 = (double*)NativeHeap.Allocate(du2Count <= 0x1fffffffu ? du2Count << 3 : uint.MaxValue);
 			this.ipiv = (int*)NativeHeap.Allocate((uint)rownum <= 0x3fffffffu ? (uint)rownum << 2 : uint.MaxValue);
@@ -480,13 +483,14 @@ namespace LatoolNet
 				this.d[k] = orig.d[k];
 			}
 			uint offCount = (uint)(this.m_rownum - 1);
-			this.du = (double*)NativeHeap.Allocate(offCount <= 0x1fffffffu ? offCount << 3 : uint.MaxValue);
+			this.du = (double*)NativeHeap.Allocate(count <= 0x1fffffffu ? count << 3 : uint.MaxValue);
 			this.dl = (double*)NativeHeap.Allocate(offCount <= 0x1fffffffu ? offCount << 3 : uint.MaxValue);
 			for (int k = 0; k < this.m_rownum - 1; k++)
 			{
 				this.du[k] = orig.du[k];
 				this.dl[k] = orig.dl[k];
 			}
+			this.du[this.m_rownum - 1] = orig.du[this.m_rownum - 1];
 			uint du2Count = (uint)(this.m_rownum - 2);
 			this.du2 = (double*)NativeHeap.Allocate(du2Count <= 0x1fffffffu ? du2Count << 3 : uint.MaxValue);
 			for (int k = 0; k < this.m_rownum - 2; k++)
@@ -504,10 +508,15 @@ namespace LatoolNet
 		private unsafe void FreeBuffers()
 		{
 			NativeHeap.Free((void*)this.d);
+			this.d = null;
 			NativeHeap.Free((void*)this.du);
+			this.du = null;
 			NativeHeap.Free((void*)this.dl);
+			this.dl = null;
 			NativeHeap.Free((void*)this.du2);
+			this.du2 = null;
 			NativeHeap.Free((void*)this.ipiv);
+			this.ipiv = null;
 		}
 
 		public virtual LatoolNet.IDoubleMatrix Clone()
@@ -640,9 +649,9 @@ namespace LatoolNet
 			this.m_kl = subnum;
 			int num = subnum * 2 + supernum + 1;
 			this.m_ldab = num;
-			uint count = (uint)(num * rownum);
+			uint count = (uint)(num * colnum);
 			this.ab = (double*)NativeHeap.Allocate(count <= 0x1fffffffu ? count << 3 : uint.MaxValue);
-			for (int k = 0; k < this.m_ldab * this.m_rownum; k++)
+			for (int k = 0; k < this.m_ldab * this.m_colnum; k++)
 			{
 				this.ab[k] = 0;
 			}
@@ -657,9 +666,9 @@ namespace LatoolNet
 			this.m_ku = orig.m_ku;
 			this.m_kl = orig.m_kl;
 			this.m_ldab = this.m_kl * 2 + this.m_ku + 1;
-			uint count = (uint)(this.m_rownum * this.m_ldab);
+			uint count = (uint)(this.m_colnum * this.m_ldab);
 			this.ab = (double*)NativeHeap.Allocate(count <= 0x1fffffffu ? count << 3 : uint.MaxValue);
-			for (int k = 0; k < this.m_ldab * this.m_rownum; k++)
+			for (int k = 0; k < this.m_ldab * this.m_colnum; k++)
 			{
 				this.ab[k] = orig.ab[k];
 			}
@@ -706,7 +715,9 @@ namespace LatoolNet
 			if (disposing)
 			{
 				NativeHeap.Free((void*)this.ab);
+				this.ab = null;
 				NativeHeap.Free((void*)this.ipiv);
+				this.ipiv = null;
 			}
 		}
 
@@ -891,7 +902,9 @@ namespace LatoolNet
 			if (disposing)
 			{
 				NativeHeap.Free((void*)this.a);
+				this.a = null;
 				NativeHeap.Free((void*)this.ipiv);
+				this.ipiv = null;
 			}
 		}
 
@@ -966,7 +979,11 @@ namespace LatoolNet
 				{
 					if ((i == j + 1 ? false : j != i + 1))
 					{
-						return;
+						if (value == 0)
+						{
+							return;
+						}
+						throw new LatoolException("The specified element doesn't fit to tridiagonal matrix.");
 					}
 					this.e[(i > j ? j : i)] = value;
 				}
@@ -1068,8 +1085,11 @@ namespace LatoolNet
 			if (disposing)
 			{
 				NativeHeap.Free((void*)this.d);
+				this.d = null;
 				NativeHeap.Free((void*)this.e);
+				this.e = null;
 				NativeHeap.Free((void*)this.ipiv);
+				this.ipiv = null;
 			}
 		}
 

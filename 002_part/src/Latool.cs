@@ -51,7 +51,9 @@ namespace LatoolNet
             if (disposing)
             {
                 NativeHeap.Free(dat);
+                dat = null;
                 NativeHeap.Free(ipiv);
+                ipiv = null;
             }
         }
 
@@ -85,10 +87,15 @@ namespace LatoolNet
         void FreeNativeMemory()
         {
             NativeHeap.Free(d);
+            d = null;
             NativeHeap.Free(du);
+            du = null;
             NativeHeap.Free(dl);
+            dl = null;
             NativeHeap.Free(du2);
+            du2 = null;
             NativeHeap.Free(ipiv);
+            ipiv = null;
         }
  
         public virtual IDoubleMatrix Clone()
@@ -198,7 +205,9 @@ namespace LatoolNet
             if (disposing)
             {
                 NativeHeap.Free(ab);
+                ab = null;
                 NativeHeap.Free(ipiv);
+                ipiv = null;
             }
         }
 
@@ -264,6 +273,9 @@ namespace LatoolNet
             if (disposing)
             {
                 NativeHeap.Free(a);
+                a = null;
+                NativeHeap.Free(ipiv);
+                ipiv = null;
             }
         }
 
@@ -334,7 +346,11 @@ namespace LatoolNet
             if (disposing)
             {
                 NativeHeap.Free(d);
+                d = null;
                 NativeHeap.Free(e);
+                e = null;
+                NativeHeap.Free(ipiv);
+                ipiv = null;
             }
         }
 
@@ -405,6 +421,9 @@ namespace LatoolNet
             if (disposing)
             {
                 NativeHeap.Free(ap);
+                ap = null;
+                NativeHeap.Free(ipiv);
+                ipiv = null;
             }
         }
 
@@ -479,7 +498,9 @@ namespace LatoolNet
             if (disposing)
             {
                 NativeHeap.Free(dat);
+                dat = null;
                 NativeHeap.Free(ipiv);
+                ipiv = null;
             }
         }
 
@@ -513,10 +534,15 @@ namespace LatoolNet
         void FreeNativeMemory()
         {
             NativeHeap.Free(d);
+            d = null;
             NativeHeap.Free(du);
+            du = null;
             NativeHeap.Free(dl);
+            dl = null;
             NativeHeap.Free(du2);
+            du2 = null;
             NativeHeap.Free(ipiv);
+            ipiv = null;
         }
  
         public virtual IComplexMatrix Clone()

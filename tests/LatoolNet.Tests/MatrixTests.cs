@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using Xunit;
 
@@ -132,7 +133,73 @@ namespace LatoolNet.Tests
             Assert.Equal(2, loaded.ColNum);
             Assert.Equal(-2.5, loaded[0, 1]);
             Assert.Equal(4, loaded[1, 1]);
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo decimalComma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            decimalComma.NumberFormat.NumberDecimalSeparator = ",";
+            CultureInfo.CurrentCulture = decimalComma;
+            try
+            {
+                Matrix.Save(a, file);
+                loaded = Matrix.Load(file);
+                Assert.Equal(2, loaded.ColNum);
+                Assert.Equal(-2.5, loaded[0, 1]);
+                ComplexMatrix complex = new ComplexMatrix(1, 1);
+                complex[0, 0] = new Complex(0, -1.5);
+                ComplexMatrix.Save(complex, file);
+                Assert.True(new Complex(0, -1.5) == ComplexMatrix.Load(file)[0, 0]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             File.Delete(file);
+        }
+
+        [Fact]
+        public void BandMatricesWiderThanTallHoldTheirLastColumns()
+        {
+            Matrix[] real = { new Matrix(2, 40, 0, 39), new Matrix(2, 40, 0, 39) };
+            ComplexMatrix[] complex = { new ComplexMatrix(2, 40, 0, 39), new ComplexMatrix(2, 40, 0, 39) };
+            for (int k = 0; k < 2; k++)
+            {
+                for (int j = 0; j < 40; j++)
+                {
+                    real[k][0, j] = k * 100 + j;
+                    complex[k][0, j] = new Complex(k, j);
+                }
+            }
+            for (int k = 0; k < 2; k++)
+            {
+                Matrix realClone = real[k].Clone();
+                ComplexMatrix complexClone = complex[k].Clone();
+                for (int j = 0; j < 40; j++)
+                {
+                    Assert.Equal(k * 100 + j, realClone[0, j]);
+                    Assert.True(new Complex(k, j) == complexClone[0, j]);
+                }
+            }
+
+            Matrix tridiagonal = new Matrix(4, 5, 3);
+            ComplexMatrix complexTridiagonal = new ComplexMatrix(4, 5, 3);
+            tridiagonal[3, 4] = 7;
+            complexTridiagonal[3, 4] = new Complex(7, 1);
+            Assert.Equal(7, tridiagonal.Clone()[3, 4]);
+            Assert.True(new Complex(7, 1) == complexTridiagonal.Clone()[3, 4]);
+        }
+
+        [Fact]
+        public void DisposingTwiceFreesOnce()
+        {
+            Matrix[] real = { new Matrix(2, 2), new Matrix(3, 3, 3), new Matrix(3, 3, 1, 1), new Matrix(3, 3, MatrixType.DoubleSymmetric), new Matrix(3, 3, MatrixType.DoubleSymmetricTridiagonal), new Matrix(3, 3, MatrixType.DoubleSymmetricBand, 1, 1) };
+            ComplexMatrix[] complex = { new ComplexMatrix(2, 2), new ComplexMatrix(3, 3, 3), new ComplexMatrix(3, 3, 1, 1), new ComplexMatrix(3, 3, MatrixType.ComplexHermitian), new ComplexMatrix(3, 3, MatrixType.ComplexHermitianTridiagonal), new ComplexMatrix(3, 3, MatrixType.ComplexHermitianBand, 1, 1) };
+            for (int k = 0; k < 6; k++)
+            {
+                real[k].Dispose();
+                real[k].Dispose();
+                complex[k].Dispose();
+                complex[k].Dispose();
+            }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace LatoolNet
@@ -38,24 +39,24 @@ namespace LatoolNet
                 {
                     Complex element = mat[rowIndex, i];
                     int numberOfDigit = formatter.m_numberOfDigit;
-                    builder.Append(string.Format(@"{0:f" + numberOfDigit + @"}", element.Real));
+                    builder.Append(string.Format(CultureInfo.InvariantCulture, @"{0:f" + numberOfDigit + @"}", element.Real));
                 }
                 else
                 {
                     Complex element = mat[rowIndex, i];
-                    builder.Append(element.Real.ToString());
+                    builder.Append(element.Real.ToString(CultureInfo.InvariantCulture));
                 }
                 builder.Append(formatter.m_complexValueSeparatedBy);
                 if (formatter.m_numberOfDigit > 0)
                 {
                     Complex element = mat[rowIndex, i];
                     int numberOfDigit = formatter.m_numberOfDigit;
-                    builder.Append(string.Format(@"{0:f" + numberOfDigit + @"}", element.Imag));
+                    builder.Append(string.Format(CultureInfo.InvariantCulture, @"{0:f" + numberOfDigit + @"}", element.Imag));
                 }
                 else
                 {
                     Complex element = mat[rowIndex, i];
-                    builder.Append(element.Imag.ToString());
+                    builder.Append(element.Imag.ToString(CultureInfo.InvariantCulture));
                 }
                 builder.Append(formatter.m_complexEndsWith);
                 if (i < (mat.ColNum - 1))
@@ -80,12 +81,12 @@ namespace LatoolNet
                 if ((num = formatter.m_numberOfDigit) > 0)
                 {
                     int numberOfDigit = num;
-                    builder.Append(string.Format(@"{0:f" + numberOfDigit + @"}", mat[rowIndex, i]));
+                    builder.Append(string.Format(CultureInfo.InvariantCulture, @"{0:f" + numberOfDigit + @"}", mat[rowIndex, i]));
                 }
                 else
                 {
                     double value = mat[rowIndex, i];
-                    builder.Append(value.ToString());
+                    builder.Append(value.ToString(CultureInfo.InvariantCulture));
                 }
 
                 if (i < (mat.ColNum - 1))
@@ -140,7 +141,7 @@ namespace LatoolNet
             {
                 if (!elms[i].Trim().Equals(""))
                 {
-                    val.Add(Double.Parse(elms[i]));
+                    val.Add(Double.Parse(elms[i], CultureInfo.InvariantCulture));
                 }
             }
 
@@ -167,7 +168,7 @@ namespace LatoolNet
                     string[] complexVal = removed.Trim().Split(" ".ToCharArray());
                     string realStr = complexVal[0];
                     string imagStr = complexVal[1];
-                    Complex complex = new Complex(Double.Parse(realStr), Double.Parse(imagStr));
+                    Complex complex = new Complex(Double.Parse(realStr, CultureInfo.InvariantCulture), Double.Parse(imagStr, CultureInfo.InvariantCulture));
 
                     val.Add(complex);
                 }
@@ -345,6 +346,10 @@ namespace LatoolNet
             else if (type == MatrixType.DoubleGeneralBand)
             {
                 m_mat = new DoubleGeneralBandMatrix(rownum, colnum, subnum, supernum);
+            }
+            else
+            {
+                throw new LatoolException("Not yet implemented.");
             }
         }
 
@@ -536,7 +541,7 @@ namespace LatoolNet
         /// </summary>
         public static void Save(Matrix mat, MatrixFormatter format, string outfile)
         {
-            StreamWriter sw = File.CreateText(outfile);
+            using StreamWriter sw = File.CreateText(outfile);
             string matrixStr = MatrixFormatter.FormatString(mat.m_mat, format);
             sw.WriteLine(matrixStr);
             sw.Close();
@@ -547,7 +552,7 @@ namespace LatoolNet
         /// </summary>
         public static void Save(Matrix mat, int numDigit, string outfile)
         {
-            StreamWriter sw = File.CreateText(outfile);
+            using StreamWriter sw = File.CreateText(outfile);
             MatrixFormatter formatter = new MatrixFormatter();
             formatter.NumberOfDigit = numDigit;
             string matrixStr = MatrixFormatter.FormatString(mat.m_mat, formatter);
@@ -560,7 +565,7 @@ namespace LatoolNet
         /// </summary>
         public static void Save(Matrix mat, string outfile)
         {
-            StreamWriter sw = File.CreateText(outfile);
+            using StreamWriter sw = File.CreateText(outfile);
             sw.WriteLine(mat.ToString());
             sw.Close();
         }
@@ -572,7 +577,7 @@ namespace LatoolNet
         public static Matrix Load(string loadFile, MatrixFormatter format)
         {
             // Lines from side
-            StreamReader sr = File.OpenText(loadFile);
+            using StreamReader sr = File.OpenText(loadFile);
 
             List<double[]> lines = new List<double[]>();
 

@@ -17,9 +17,9 @@ namespace LatoolNet
         int m_kl; // m_kl>=0 m_accessor[i,j]!=0 if j<=i+m_kl
 
         // if m_factorized is false
-        // ab is (kl+ku+1) * rownum size of general band matrix doublecomplex
+        // ab is (kl+ku+1) * colnum size of general band matrix doublecomplex
         // if m_factorized is true
-        // ab is (2*kl+ku+1) * rownum size of general band matrix doublecomplex
+        // ab is (2*kl+ku+1) * colnum size of general band matrix doublecomplex
 
         bool m_isFactorized  = false;
 
@@ -39,7 +39,7 @@ namespace LatoolNet
             m_kl = subnum;
 
             m_ldab = subnum * 2 + supernum+1; // This code is for banded matrix for factorized results
-            ulong abSize = (ulong)(uint)(m_ldab * rownum) * (ulong)sizeof(doublecomplex);
+            ulong abSize = (ulong)(uint)(m_ldab * colnum) * (ulong)sizeof(doublecomplex);
             if (abSize > uint.MaxValue)
             {
                 ab = (doublecomplex*)Marshal.AllocHGlobal((int)(-1));
@@ -50,7 +50,7 @@ namespace LatoolNet
             }
 
             // Zero clear
-            for (uint i = 0; i < m_ldab * m_rownum; ++i)
+            for (uint i = 0; i < m_ldab * m_colnum; ++i)
             {
                 *(ab + i) = new doublecomplex(0.0);
             }
@@ -67,8 +67,8 @@ namespace LatoolNet
             m_ku = orig.m_ku;
             m_kl = orig.m_kl;
             m_ldab = orig.m_ldab;
-            ab = (doublecomplex*)Marshal.AllocHGlobal(m_ldab * m_rownum * sizeof(doublecomplex));
-            for (int i = 0; i < m_ldab * m_rownum; ++i)
+            ab = (doublecomplex*)Marshal.AllocHGlobal(m_ldab * m_colnum * sizeof(doublecomplex));
+            for (int i = 0; i < m_ldab * m_colnum; ++i)
             {
                 ab[i] = orig.ab[i];
             }
@@ -171,6 +171,7 @@ namespace LatoolNet
             if (disposing)
             {
                 Marshal.FreeHGlobal((IntPtr)ab);
+                ab = null;
                 ipiv = null;
             }
         }

@@ -188,6 +188,7 @@ namespace LatoolNet
             if( disposing )
             {
                 Marshal.FreeHGlobal((IntPtr)ap);
+                ap = null;
                 ipiv = null;
             }
         }

@@ -218,7 +218,9 @@ namespace LatoolNet
             if (disposing)
             {
                 Marshal.FreeHGlobal((IntPtr)d);
+                d = null;
                 Marshal.FreeHGlobal((IntPtr)e);
+                e = null;
                 ipiv = null;
             }
         }

@@ -33,6 +33,10 @@ namespace LatoolNet
             {
                 m_mat = new ComplexHermitianTridiagonalMatrix(rownum, colnum);
             }
+            else
+            {
+                throw new LatoolException("Not yet implemented.");
+            }
         }
 
         /// Primary Complex Matrix Constructors
@@ -73,6 +77,10 @@ namespace LatoolNet
             else if (type == MatrixType.ComplexGeneralBand)
             {
                 m_mat = new ComplexGeneralBandMatrix(rownum, colnum, subnum, supernum);
+            }
+            else
+            {
+                throw new LatoolException("Not yet implemented.");
             }
         }
 
@@ -327,7 +335,7 @@ namespace LatoolNet
         /// </summary>
         public static void Save(ComplexMatrix mat, MatrixFormatter format, string outfile)
         {
-            StreamWriter sw = File.CreateText(outfile);
+            using StreamWriter sw = File.CreateText(outfile);
 
             string matString = MatrixFormatter.FormatString(mat.m_mat, format);
             sw.WriteLine(matString);
@@ -340,7 +348,7 @@ namespace LatoolNet
         /// </summary>
         public static void Save(ComplexMatrix mat, int numDigit, string outfile)
         {
-            StreamWriter sw = File.CreateText(outfile);
+            using StreamWriter sw = File.CreateText(outfile);
             MatrixFormatter format = new MatrixFormatter();
             format.NumberOfDigit = numDigit;
             string matString = MatrixFormatter.FormatString(mat.m_mat, format);
@@ -353,7 +361,7 @@ namespace LatoolNet
         /// </summary>
         public static void Save(ComplexMatrix mat, string outfile)
         {
-            StreamWriter sw = File.CreateText(outfile);
+            using StreamWriter sw = File.CreateText(outfile);
             sw.WriteLine(mat.ToString());
             sw.Close();
         }
@@ -366,7 +374,7 @@ namespace LatoolNet
         /// <returns></returns>
         public static ComplexMatrix Load(string loadFile, MatrixFormatter format)
         {
-            StreamReader sr = File.OpenText(loadFile);
+            using StreamReader sr = File.OpenText(loadFile);
             List<Complex[]> vectors = new List<Complex[]>();
 
             // Get the whole map data

@@ -139,7 +139,9 @@ namespace LatoolNet
             if (disposing)
             {
                 NativeHeap.Free((void*)dat);
+                dat = null;
                 NativeHeap.Free((void*)ipiv);
+                ipiv = null;
             }
         }
 

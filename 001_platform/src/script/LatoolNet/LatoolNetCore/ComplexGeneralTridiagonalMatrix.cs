@@ -26,8 +26,9 @@ namespace LatoolNet
                 *(double*)(d + i) = 0;
                 *((double*)(d + i) + 1) = 0;
             }
-            // Sub and super diagonals hold one element less than the diagonal.
-            du = (doublecomplex*)(NativeHeap.Allocate((uint)((rownum - 1) * 16)));
+            // The sub diagonal holds one element less than the diagonal; the super diagonal
+            // as many, since a matrix with more columns than rows has one more there.
+            du = (doublecomplex*)(NativeHeap.Allocate((uint)(rownum * 16)));
             dl = (doublecomplex*)(NativeHeap.Allocate((uint)((rownum - 1) * 16)));
             for (int i = 0; i < (rownum - 1); i++)
             {
@@ -36,6 +37,7 @@ namespace LatoolNet
                 *(double*)(du + i) = 0;
                 *((double*)(du + i) + 1) = 0;
             }
+            du[rownum - 1] = new doublecomplex(0.0);
             du2 = (doublecomplex*)(NativeHeap.Allocate((uint)((rownum - 2) * 16)));
             ipiv = (int*)(NativeHeap.Allocate((((uint)rownum) << 2)));
             m_isFactorized = false;
@@ -46,7 +48,7 @@ namespace LatoolNet
             m_rownum = orig.m_rownum;
             m_colnum = orig.m_colnum;
             d = (doublecomplex*)(NativeHeap.Allocate((uint)(m_rownum * 16)));
-            du = (doublecomplex*)(NativeHeap.Allocate((uint)((m_rownum - 1) * 16)));
+            du = (doublecomplex*)(NativeHeap.Allocate((uint)(m_rownum * 16)));
             dl = (doublecomplex*)(NativeHeap.Allocate((uint)((m_rownum - 1) * 16)));
             du2 = (doublecomplex*)(NativeHeap.Allocate((uint)((m_rownum - 2) * 16)));
             ipiv = (int*)(NativeHeap.Allocate((((uint)m_rownum) << 2)));
@@ -60,6 +62,7 @@ namespace LatoolNet
                 du[i] = orig.du[i];
                 dl[i] = orig.dl[i];
             }
+            du[m_rownum - 1] = orig.du[m_rownum - 1];
             for (int i = 0; i < (m_rownum - 2); i++)
             {
                 du2[i] = orig.du2[i];
@@ -70,10 +73,15 @@ namespace LatoolNet
         unsafe void FreeBuffers()
         {
             NativeHeap.Free((void*)d);
+            d = null;
             NativeHeap.Free((void*)du);
+            du = null;
             NativeHeap.Free((void*)dl);
+            dl = null;
             NativeHeap.Free((void*)du2);
+            du2 = null;
             NativeHeap.Free((void*)ipiv);
+            ipiv = null;
 
         }
 

@@ -210,6 +210,9 @@ namespace LatoolNet
             if (disposing)
             {
                 NativeHeap.Free((void*)ap);
+                ap = null;
+                NativeHeap.Free((void*)ipiv);
+                ipiv = null;
             }
         }
 
