@@ -19,7 +19,7 @@ namespace LatoolNet
          /// <param name='outfile'> Output file. </param>
         public static void Save(Matrix mat, MatrixFormatter format, string outfile)
         {
-            StreamWriter sw = File.CreateText(outfile);
+            using StreamWriter sw = File.CreateText(outfile);
             string s = MatrixFormatter.FormatString(mat.m_mat, format);
             sw.WriteLine(s);
             sw.Close();
@@ -33,7 +33,7 @@ namespace LatoolNet
         /// <param name='outfile'> Output file. </param>
         public static void Save(Matrix mat, int numDigit, string outfile)
         {
-            StreamWriter sw = File.CreateText(outfile);
+            using StreamWriter sw = File.CreateText(outfile);
             MatrixFormatter f = new MatrixFormatter();
             f.NumberOfDigit = numDigit;
             string s = MatrixFormatter.FormatString(mat.m_mat, f);
@@ -49,7 +49,7 @@ namespace LatoolNet
         /// <param name='outfile'> Output file. </param>
         public static void Save(Matrix mat, string outfile)
         {
-            StreamWriter sw = File.CreateText(outfile);
+            using StreamWriter sw = File.CreateText(outfile);
 
             sw.WriteLine(mat.ToString());
             sw.Close();
@@ -64,7 +64,7 @@ namespace LatoolNet
         /// <param name='format'> Formatter which specifies the original format. </param>
         public static Matrix Load(string loadFile, MatrixFormatter format)
         {
-            StreamReader sr = File.OpenText(loadFile);
+            using StreamReader sr = File.OpenText(loadFile);
 
             List<double[]> vec = new List<double[]>();
             while (sr.Peek() != -1)
@@ -180,6 +180,8 @@ namespace LatoolNet
                 m_mat = new DoubleSymmetricBandMatrix(rownum, colnum, subnum, supernum);
             else if (type == MatrixType.DoubleGeneralBand)
                 m_mat = new DoubleGeneralBandMatrix(rownum, colnum, subnum, supernum);
+            else
+                throw new LatoolException("Not yet implemented.");
         }
 
 
@@ -393,7 +395,7 @@ namespace LatoolNet
         /// Transforms the matrix to string.
         /// </summary>
         /// <returns> String representation of Matrix. </returns>
-        public new virtual string ToString()
+        public override string ToString()
         {
             return MatrixFormatter.FormatString(m_mat, new MatrixFormatter());
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace LatoolNet
 {
@@ -56,16 +57,16 @@ namespace LatoolNet
                 sb.Append(formatter.m_complexBeginsWith);// ( 
 
                 if(formatter.m_numberOfDigit > 0)
-                    sb.Append(string.Format(@"{0:f" + formatter.m_numberOfDigit + "}", mat[rowIndex, ce].Real));
+                    sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0:f" + formatter.m_numberOfDigit + "}", mat[rowIndex, ce].Real));
                 else
-                    sb.Append((mat[rowIndex, ce].Real).ToString());
+                    sb.Append((mat[rowIndex, ce].Real).ToString(CultureInfo.InvariantCulture));
 
                 sb.Append(formatter.m_complexValueSeparatedBy); //, 
 
                 if(formatter.m_numberOfDigit > 0)
-                    sb.Append(string.Format(@"{0:f" + formatter.m_numberOfDigit + "}", mat[rowIndex, ce].Imag));
+                    sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0:f" + formatter.m_numberOfDigit + "}", mat[rowIndex, ce].Imag));
                 else
-                    sb.Append((mat[rowIndex, ce].Imag).ToString());
+                    sb.Append((mat[rowIndex, ce].Imag).ToString(CultureInfo.InvariantCulture));
 
                 sb.Append(formatter.m_complexEndsWith);  // )
 
@@ -94,9 +95,9 @@ namespace LatoolNet
             for(ce = 0; ce < mat.ColNum; ce++)
             {
                 if(formatter.m_numberOfDigit > 0)
-                    sb.Append(string.Format(@"{0:f" + formatter.m_numberOfDigit + "}", mat[rowIndex, ce]));
+                    sb.Append(string.Format(CultureInfo.InvariantCulture, @"{0:f" + formatter.m_numberOfDigit + "}", mat[rowIndex, ce]));
                 else
-                    sb.Append(mat[rowIndex, ce].ToString());
+                    sb.Append(mat[rowIndex, ce].ToString(CultureInfo.InvariantCulture));
 
                 if(ce < mat.ColNum - 1)
                     sb.Append(formatter.m_elementSeparatedBy);
@@ -156,7 +157,7 @@ namespace LatoolNet
             for(int i = 0; i < arr.Length; i++)
             {
                 if(!(arr[i].Trim().Equals("")))
-                    vector.Add(double.Parse(arr[i]));
+                    vector.Add(double.Parse(arr[i], CultureInfo.InvariantCulture));
             }
 
             return vector.ToArray();
@@ -183,8 +184,8 @@ namespace LatoolNet
                         .Replace(formatter.m_complexValueSeparatedBy, " ");
                     string[] a = s2.Trim().Split(" ".ToCharArray());
 
-                    double re = double.Parse(a[0]);
-                    double im = double.Parse(a[1]);
+                    double re = double.Parse(a[0], CultureInfo.InvariantCulture);
+                    double im = double.Parse(a[1], CultureInfo.InvariantCulture);
 
                     Complex cmp = new Complex(re, im);
 

@@ -135,7 +135,7 @@ namespace LatoolNet
             return this.ToString("(", ",", ")", numDigit);
         }
 
-        public new string ToString()
+        public override string ToString()
         { 
             return this.ToString("(", ",", ")", 4);
         }
