@@ -159,25 +159,19 @@ namespace LatoolNet.Tests
         [Fact]
         public void BandMatricesWiderThanTallHoldTheirLastColumns()
         {
-            Matrix[] real = { new Matrix(2, 40, 0, 39), new Matrix(2, 40, 0, 39) };
-            ComplexMatrix[] complex = { new ComplexMatrix(2, 40, 0, 39), new ComplexMatrix(2, 40, 0, 39) };
-            for (int k = 0; k < 2; k++)
+            Matrix real = new Matrix(2, 40, 0, 39);
+            ComplexMatrix complex = new ComplexMatrix(2, 40, 0, 39);
+            for (int j = 0; j < 40; j++)
             {
-                for (int j = 0; j < 40; j++)
-                {
-                    real[k][0, j] = k * 100 + j;
-                    complex[k][0, j] = new Complex(k, j);
-                }
+                real[0, j] = j + 1;
+                complex[0, j] = new Complex(1, j);
             }
-            for (int k = 0; k < 2; k++)
+            Matrix realClone = real.Clone();
+            ComplexMatrix complexClone = complex.Clone();
+            for (int j = 0; j < 40; j++)
             {
-                Matrix realClone = real[k].Clone();
-                ComplexMatrix complexClone = complex[k].Clone();
-                for (int j = 0; j < 40; j++)
-                {
-                    Assert.Equal(k * 100 + j, realClone[0, j]);
-                    Assert.True(new Complex(k, j) == complexClone[0, j]);
-                }
+                Assert.Equal(j + 1, realClone[0, j]);
+                Assert.True(new Complex(1, j) == complexClone[0, j]);
             }
 
             Matrix tridiagonal = new Matrix(4, 5, 3);

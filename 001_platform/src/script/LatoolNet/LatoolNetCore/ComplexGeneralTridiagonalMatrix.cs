@@ -26,8 +26,8 @@ namespace LatoolNet
                 *(double*)(d + i) = 0;
                 *((double*)(d + i) + 1) = 0;
             }
-            // The sub diagonal holds one element less than the diagonal; the super diagonal
-            // as many, since a matrix with more columns than rows has one more there.
+            // The sub diagonal holds one element less than the diagonal. The super diagonal holds
+            // as many as the diagonal: a matrix with more columns than rows has one more there.
             du = (doublecomplex*)(NativeHeap.Allocate((uint)(rownum * 16)));
             dl = (doublecomplex*)(NativeHeap.Allocate((uint)((rownum - 1) * 16)));
             for (int i = 0; i < (rownum - 1); i++)
