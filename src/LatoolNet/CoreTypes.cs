@@ -42,127 +42,127 @@ namespace LatoolNet
 
 		[SpecialName]
 		[return: MarshalAs(UnmanagedType.U1)]
-		public static bool op_Equality(LatoolNet.Complex lhs, LatoolNet.Complex rhs)
+		public static bool op_Equality(Complex lhs, Complex rhs)
 		{
 			return lhs.m_real == rhs.m_real & lhs.m_imag == rhs.m_imag;
 		}
 
-		public static LatoolNet.Complex operator +(LatoolNet.Complex lhs, LatoolNet.Complex rhs)
+		public static Complex operator +(Complex lhs, Complex rhs)
 		{
-			return new LatoolNet.Complex(lhs.m_real + rhs.m_real, lhs.m_imag + rhs.m_imag);
+			return new Complex(lhs.m_real + rhs.m_real, lhs.m_imag + rhs.m_imag);
 		}
 
-		public static LatoolNet.Complex operator -(LatoolNet.Complex lhs, LatoolNet.Complex rhs)
+		public static Complex operator -(Complex lhs, Complex rhs)
 		{
-			return new LatoolNet.Complex(lhs.m_real - rhs.m_real, lhs.m_imag - rhs.m_imag);
+			return new Complex(lhs.m_real - rhs.m_real, lhs.m_imag - rhs.m_imag);
 		}
 
-		public static LatoolNet.Complex operator *(LatoolNet.Complex lhs, LatoolNet.Complex rhs)
+		public static Complex operator *(Complex lhs, Complex rhs)
 		{
-			return new LatoolNet.Complex(lhs.m_real * rhs.m_real - lhs.m_imag * rhs.m_imag, lhs.m_real * rhs.m_imag + lhs.m_imag * rhs.m_real);
+			return new Complex(lhs.m_real * rhs.m_real - lhs.m_imag * rhs.m_imag, lhs.m_real * rhs.m_imag + lhs.m_imag * rhs.m_real);
 		}
 
-		public static LatoolNet.Complex operator /(LatoolNet.Complex lhs, LatoolNet.Complex rhs)
+		public static Complex operator /(Complex lhs, Complex rhs)
 		{
 			double norm = rhs.m_real * rhs.m_real + rhs.m_imag * rhs.m_imag;
-			return new LatoolNet.Complex((lhs.m_real * rhs.m_real + lhs.m_imag * rhs.m_imag) / norm, (lhs.m_imag * rhs.m_real - lhs.m_real * rhs.m_imag) / norm);
+			return new Complex((lhs.m_real * rhs.m_real + lhs.m_imag * rhs.m_imag) / norm, (lhs.m_imag * rhs.m_real - lhs.m_real * rhs.m_imag) / norm);
 		}
 
-		public static LatoolNet.Complex Pow(LatoolNet.Complex @base, LatoolNet.Complex power)
+		public static Complex Pow(Complex @base, Complex power)
 		{
 			System.Numerics.Complex result = System.Numerics.Complex.Pow(new System.Numerics.Complex(@base.m_real, @base.m_imag), new System.Numerics.Complex(power.m_real, power.m_imag));
-			return new LatoolNet.Complex(result.Real, result.Imaginary);
+			return new Complex(result.Real, result.Imaginary);
 		}
 
-		public static LatoolNet.Complex Conj(LatoolNet.Complex c)
+		public static Complex Conj(Complex c)
 		{
-			return new LatoolNet.Complex(c.m_real, -c.m_imag);
+			return new Complex(c.m_real, -c.m_imag);
 		}
 
-		public static LatoolNet.Complex operator *(LatoolNet.Complex lhs, double d)
+		public static Complex operator *(Complex lhs, double d)
 		{
-			LatoolNet.Complex complex;
+			Complex complex;
 			complex.m_real = d;
 			complex.m_imag = 0;
 			return lhs * complex;
 		}
 
-		public static LatoolNet.Complex operator *(double d, LatoolNet.Complex rhs)
+		public static Complex operator *(double d, Complex rhs)
 		{
-			LatoolNet.Complex complex;
+			Complex complex;
 			complex.m_real = d;
 			complex.m_imag = 0;
 			return complex * rhs;
 		}
 
-		public static LatoolNet.Complex operator /(LatoolNet.Complex lhs, double d)
+		public static Complex operator /(Complex lhs, double d)
 		{
-			LatoolNet.Complex complex;
+			Complex complex;
 			complex.m_real = d;
 			complex.m_imag = 0;
 			return lhs / complex;
 		}
 
-		public static LatoolNet.Complex operator /(double d, LatoolNet.Complex rhs)
+		public static Complex operator /(double d, Complex rhs)
 		{
-			LatoolNet.Complex complex;
+			Complex complex;
 			complex.m_real = d;
 			complex.m_imag = 0;
 			return complex / rhs;
 		}
 
-		public static LatoolNet.Complex operator +(LatoolNet.Complex lhs, double d)
+		public static Complex operator +(Complex lhs, double d)
 		{
-			LatoolNet.Complex complex;
+			Complex complex;
 			complex.m_real = d;
 			complex.m_imag = 0;
 			return lhs + complex;
 		}
 
-		public static LatoolNet.Complex operator +(double d, LatoolNet.Complex rhs)
+		public static Complex operator +(double d, Complex rhs)
 		{
-			LatoolNet.Complex complex;
+			Complex complex;
 			complex.m_real = d;
 			complex.m_imag = 0;
 			return complex + rhs;
 		}
 
-		public static LatoolNet.Complex operator -(LatoolNet.Complex lhs, double d)
+		public static Complex operator -(Complex lhs, double d)
 		{
-			LatoolNet.Complex complex;
+			Complex complex;
 			complex.m_real = d;
 			complex.m_imag = 0;
 			return lhs - complex;
 		}
 
-		public static LatoolNet.Complex operator -(double d, LatoolNet.Complex rhs)
+		public static Complex operator -(double d, Complex rhs)
 		{
-			LatoolNet.Complex complex;
+			Complex complex;
 			complex.m_real = d;
 			complex.m_imag = 0;
 			return complex - rhs;
 		}
 
-		public static LatoolNet.Complex Pow(double @base, LatoolNet.Complex power)
+		public static Complex Pow(double @base, Complex power)
 		{
-			LatoolNet.Complex complex;
+			Complex complex;
 			complex.m_real = @base;
 			complex.m_imag = 0;
-			return LatoolNet.Complex.Pow(complex, power);
+			return Complex.Pow(complex, power);
 		}
 
-		public static LatoolNet.Complex Pow(LatoolNet.Complex @base, double power)
+		public static Complex Pow(Complex @base, double power)
 		{
-			LatoolNet.Complex complex;
+			Complex complex;
 			complex.m_real = power;
 			complex.m_imag = 0;
-			return LatoolNet.Complex.Pow(@base, complex);
+			return Complex.Pow(@base, complex);
 		}
 
 		public string ToString(string beginStr, string separator, string endStr, int numDigit)
 		{
-			string str = string.Format(string.Concat(string.Concat("{0:f", numDigit), "}"), this.m_real);
-			return string.Concat(string.Concat(string.Concat(beginStr + str, separator), string.Format(string.Concat(string.Concat("{0:f", numDigit), "}"), this.m_imag)), endStr);
+			string str = string.Format("{0:f" + numDigit + "}", this.m_real);
+			return beginStr + str + separator + string.Format("{0:f" + numDigit + "}", this.m_imag) + endStr;
 		}
 
 		public string ToString(int numDigit)
@@ -211,18 +211,17 @@ namespace LatoolNet
 
 		public virtual bool IsFactorized
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
 				return this.m_isFactorized;
 			}
 		}
 
-		public virtual LatoolNet.MatrixType Type
+		public virtual MatrixType Type
 		{
 			get
 			{
-				return LatoolNet.MatrixType.DoubleGeneral;
+				return MatrixType.DoubleGeneral;
 			}
 		}
 
@@ -261,7 +260,7 @@ namespace LatoolNet
 			this.m_isFactorized = false;
 		}
 
-		private unsafe DoubleGeneralMatrix(LatoolNet.DoubleGeneralMatrix orig)
+		private unsafe DoubleGeneralMatrix(DoubleGeneralMatrix orig)
 		{
 			this.m_rownum = orig.m_rownum;
 			this.m_colnum = orig.m_colnum;
@@ -281,13 +280,13 @@ namespace LatoolNet
 
 		private unsafe void FreeBuffers()
 		{
-			NativeHeap.Free((void*)this.dat);
-			NativeHeap.Free((void*)this.ipiv);
+			NativeHeap.Free(this.dat);
+			NativeHeap.Free(this.ipiv);
 		}
 
-		public virtual LatoolNet.IDoubleMatrix Clone()
+		public virtual IDoubleMatrix Clone()
 		{
-			return new LatoolNet.DoubleGeneralMatrix(this);
+			return new DoubleGeneralMatrix(this);
 		}
 
 		public virtual unsafe void Factorize()
@@ -298,13 +297,13 @@ namespace LatoolNet
 
 		public virtual unsafe void Solve(IMatrix b)
 		{
-			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
 			Lapack.Check(Lapack.LAPACKE_dgetrs(Lapack.ColMajor, Lapack.NoTrans, this.m_rownum, x.m_colnum, this.dat, this.m_rownum, this.ipiv, x.dat, x.m_rownum), Lapack.Singular);
 		}
 
 		public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
 		{
-			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
 			Lapack.Check(Lapack.LAPACKE_dgesv(Lapack.ColMajor, this.m_rownum, x.m_colnum, this.dat, this.m_rownum, this.ipiv, x.dat, x.m_rownum), Lapack.Singular);
 			this.m_isFactorized = true;
 		}
@@ -320,18 +319,18 @@ namespace LatoolNet
 		/// </summary>
 		public virtual unsafe void SolveLeastSquare(byte trans, IDoubleMatrix b)
 		{
-			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
 			Lapack.Check(Lapack.LAPACKE_dgels(Lapack.ColMajor, trans, this.m_rownum, this.m_colnum, x.m_colnum, this.dat, this.m_rownum, x.dat, x.m_rownum), "The matrix does not have full rank.");
 			this.m_isFactorized = false;
 		}
 
-		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
-				NativeHeap.Free((void*)this.dat);
+				NativeHeap.Free(this.dat);
 				this.dat = null;
-				NativeHeap.Free((void*)this.ipiv);
+				NativeHeap.Free(this.ipiv);
 				this.ipiv = null;
 			}
 		}
@@ -374,18 +373,17 @@ namespace LatoolNet
 
 		public virtual bool IsFactorized
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
 				return this.m_isFactorized;
 			}
 		}
 
-		public virtual LatoolNet.MatrixType Type
+		public virtual MatrixType Type
 		{
 			get
 			{
-				return LatoolNet.MatrixType.DoubleGeneralTridiagonal;
+				return MatrixType.DoubleGeneralTridiagonal;
 			}
 		}
 
@@ -393,30 +391,30 @@ namespace LatoolNet
 		{
 			get
 			{
-				int num = i - j;
-				int num1 = (num >= 0 ? num : j - i);
-				double num2 = 0;
-				if (num1 <= 1)
+				int offset = i - j;
+				int distance = (offset >= 0 ? offset : j - i);
+				double value = 0;
+				if (distance <= 1)
 				{
 					if (i == j)
 					{
-						num2 = this.d[i];
+						value = this.d[i];
 					}
 					else if (j - i == 1)
 					{
-						num2 = this.du[i];
+						value = this.du[i];
 					}
-					else if (num == 1)
+					else if (offset == 1)
 					{
-						num2 = this.dl[j];
+						value = this.dl[j];
 					}
 				}
-				return num2;
+				return value;
 			}
 			set
 			{
-				int num = i - j;
-				if ((num >= 0 ? num : j - i) > 1)
+				int offset = i - j;
+				if ((offset >= 0 ? offset : j - i) > 1)
 				{
 					if (value == 0)
 					{
@@ -432,7 +430,7 @@ namespace LatoolNet
 				{
 					this.du[i] = value;
 				}
-				else if (num == 1)
+				else if (offset == 1)
 				{
 					this.dl[j] = value;
 				}
@@ -472,7 +470,7 @@ namespace LatoolNet
 			this.m_isFactorized = false;
 		}
 
-		private unsafe DoubleGeneralTridiagonalMatrix(LatoolNet.DoubleGeneralTridiagonalMatrix orig)
+		private unsafe DoubleGeneralTridiagonalMatrix(DoubleGeneralTridiagonalMatrix orig)
 		{
 			this.m_rownum = orig.m_rownum;
 			this.m_colnum = orig.m_colnum;
@@ -507,21 +505,21 @@ namespace LatoolNet
 
 		private unsafe void FreeBuffers()
 		{
-			NativeHeap.Free((void*)this.d);
+			NativeHeap.Free(this.d);
 			this.d = null;
-			NativeHeap.Free((void*)this.du);
+			NativeHeap.Free(this.du);
 			this.du = null;
-			NativeHeap.Free((void*)this.dl);
+			NativeHeap.Free(this.dl);
 			this.dl = null;
-			NativeHeap.Free((void*)this.du2);
+			NativeHeap.Free(this.du2);
 			this.du2 = null;
-			NativeHeap.Free((void*)this.ipiv);
+			NativeHeap.Free(this.ipiv);
 			this.ipiv = null;
 		}
 
-		public virtual LatoolNet.IDoubleMatrix Clone()
+		public virtual IDoubleMatrix Clone()
 		{
-			return new LatoolNet.DoubleGeneralTridiagonalMatrix(this);
+			return new DoubleGeneralTridiagonalMatrix(this);
 		}
 
 		public virtual unsafe void Factorize()
@@ -532,7 +530,7 @@ namespace LatoolNet
 
 		public virtual unsafe void Solve(IMatrix b)
 		{
-			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
 			Lapack.Check(Lapack.LAPACKE_dgttrs(Lapack.ColMajor, Lapack.NoTrans, this.m_rownum, x.ColNum, this.dl, this.d, this.du, this.du2, this.ipiv, x.dat, x.RowNum), Lapack.Singular);
 		}
 
@@ -542,7 +540,7 @@ namespace LatoolNet
 			this.Solve(b);
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
@@ -593,18 +591,17 @@ namespace LatoolNet
 
 		public virtual bool IsFactorized
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
 				return this.m_isFactorized;
 			}
 		}
 
-		public virtual LatoolNet.MatrixType Type
+		public virtual MatrixType Type
 		{
 			get
 			{
-				return LatoolNet.MatrixType.DoubleGeneralBand;
+				return MatrixType.DoubleGeneralBand;
 			}
 		}
 
@@ -612,7 +609,7 @@ namespace LatoolNet
 		{
 			get
 			{
-				if ((i == j ? false : j <= i || j - i > this.m_ku) && (i <= j || i - j > this.m_kl))
+				if (i != j && (j <= i || j - i > this.m_ku) && (i <= j || i - j > this.m_kl))
 				{
 					return 0;
 				}
@@ -620,13 +617,13 @@ namespace LatoolNet
 			}
 			set
 			{
-				if ((i == j ? false : j <= i || j - i > this.m_ku) && (i <= j || i - j > this.m_kl))
+				if (i != j && (j <= i || j - i > this.m_ku) && (i <= j || i - j > this.m_kl))
 				{
 					if (value == 0)
 					{
 						return;
 					}
-					throw new LatoolException(string.Concat(string.Concat(string.Concat(string.Concat(string.Concat("Value " + value.ToString(), "doesn't fit to ("), i.ToString()), ", "), j.ToString()), ")"));
+					throw new LatoolException("Value " + value.ToString() + "doesn't fit to (" + i.ToString() + ", " + j.ToString() + ")");
 				}
 				this.ab[(this.m_ldab - 1) * j + this.m_kl + this.m_ku + i] = value;
 				this.m_isFactorized = false;
@@ -647,9 +644,8 @@ namespace LatoolNet
 			this.m_colnum = colnum;
 			this.m_ku = supernum;
 			this.m_kl = subnum;
-			int num = subnum * 2 + supernum + 1;
-			this.m_ldab = num;
-			uint count = (uint)(num * colnum);
+			this.m_ldab = subnum * 2 + supernum + 1;
+			uint count = (uint)(this.m_ldab * colnum);
 			this.ab = (double*)NativeHeap.Allocate(count <= 0x1fffffffu ? count << 3 : uint.MaxValue);
 			for (int k = 0; k < this.m_ldab * this.m_colnum; k++)
 			{
@@ -659,7 +655,7 @@ namespace LatoolNet
 			this.m_isFactorized = false;
 		}
 
-		private unsafe DoubleGeneralBandMatrix(LatoolNet.DoubleGeneralBandMatrix orig)
+		private unsafe DoubleGeneralBandMatrix(DoubleGeneralBandMatrix orig)
 		{
 			this.m_rownum = orig.RowNum;
 			this.m_colnum = orig.ColNum;
@@ -682,13 +678,13 @@ namespace LatoolNet
 
 		private unsafe void FreeBuffers()
 		{
-			NativeHeap.Free((void*)this.ab);
-			NativeHeap.Free((void*)this.ipiv);
+			NativeHeap.Free(this.ab);
+			NativeHeap.Free(this.ipiv);
 		}
 
-		public virtual LatoolNet.IDoubleMatrix Clone()
+		public virtual IDoubleMatrix Clone()
 		{
-			return new LatoolNet.DoubleGeneralBandMatrix(this);
+			return new DoubleGeneralBandMatrix(this);
 		}
 
 		public virtual unsafe void Factorize()
@@ -699,24 +695,24 @@ namespace LatoolNet
 
 		public virtual unsafe void Solve(IMatrix b)
 		{
-			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
 			Lapack.Check(Lapack.LAPACKE_dgbtrs(Lapack.ColMajor, Lapack.NoTrans, this.m_rownum, this.m_kl, this.m_ku, x.ColNum, this.ab, this.m_ldab, this.ipiv, x.dat, x.RowNum), Lapack.Singular);
 		}
 
 		public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
 		{
-			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
 			Lapack.Check(Lapack.LAPACKE_dgbsv(Lapack.ColMajor, this.m_rownum, this.m_kl, this.m_ku, x.ColNum, this.ab, this.m_ldab, this.ipiv, x.dat, x.RowNum), Lapack.Singular);
 			this.m_isFactorized = true;
 		}
 
-		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
-				NativeHeap.Free((void*)this.ab);
+				NativeHeap.Free(this.ab);
 				this.ab = null;
-				NativeHeap.Free((void*)this.ipiv);
+				NativeHeap.Free(this.ipiv);
 				this.ipiv = null;
 			}
 		}
@@ -760,18 +756,17 @@ namespace LatoolNet
 
 		public virtual bool IsFactorized
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
 				return this.m_isFactorized;
 			}
 		}
 
-		public virtual LatoolNet.MatrixType Type
+		public virtual MatrixType Type
 		{
 			get
 			{
-				return LatoolNet.MatrixType.DoubleSymmetric;
+				return MatrixType.DoubleSymmetric;
 			}
 		}
 
@@ -781,9 +776,9 @@ namespace LatoolNet
 			{
 				if (i > j)
 				{
-					int num = i;
+					int tmp = i;
 					i = j;
-					j = num;
+					j = tmp;
 				}
 				return this.a[(j + 1) * j / 2 + i];
 			}
@@ -791,9 +786,9 @@ namespace LatoolNet
 			{
 				if (i > j)
 				{
-					int num = i;
+					int tmp = i;
 					i = j;
-					j = num;
+					j = tmp;
 				}
 				this.a[(j + 1) * j / 2 + i] = value;
 				this.m_isFactorized = false;
@@ -816,9 +811,9 @@ namespace LatoolNet
 			}
 			this.m_rownum = rownum;
 			this.m_colnum = colnum;
-			int num = (rownum + 1) * rownum / 2;
-			this.a = (double*)NativeHeap.Allocate((uint)num <= 0x1fffffffu ? (uint)num << 3 : uint.MaxValue);
-			for (int k = 0; k < num; k++)
+			int count = (rownum + 1) * rownum / 2;
+			this.a = (double*)NativeHeap.Allocate((uint)count <= 0x1fffffffu ? (uint)count << 3 : uint.MaxValue);
+			for (int k = 0; k < count; k++)
 			{
 				this.a[k] = 0;
 			}
@@ -827,13 +822,13 @@ namespace LatoolNet
 			this.m_isPositiveDefinite = true;
 		}
 
-		private unsafe DoubleSymmetricMatrix(LatoolNet.DoubleSymmetricMatrix orig)
+		private unsafe DoubleSymmetricMatrix(DoubleSymmetricMatrix orig)
 		{
 			this.m_rownum = orig.m_rownum;
 			this.m_colnum = orig.m_colnum;
-			int num = (this.m_rownum + 1) * this.m_rownum / 2;
-			this.a = (double*)NativeHeap.Allocate((uint)num <= 0x1fffffffu ? (uint)num << 3 : uint.MaxValue);
-			for (int k = 0; k < num; k++)
+			int count = (this.m_rownum + 1) * this.m_rownum / 2;
+			this.a = (double*)NativeHeap.Allocate((uint)count <= 0x1fffffffu ? (uint)count << 3 : uint.MaxValue);
+			for (int k = 0; k < count; k++)
 			{
 				this.a[k] = orig.a[k];
 			}
@@ -848,13 +843,13 @@ namespace LatoolNet
 
 		private unsafe void FreeBuffers()
 		{
-			NativeHeap.Free((void*)this.a);
-			NativeHeap.Free((void*)this.ipiv);
+			NativeHeap.Free(this.a);
+			NativeHeap.Free(this.ipiv);
 		}
 
-		public virtual LatoolNet.IDoubleMatrix Clone()
+		public virtual IDoubleMatrix Clone()
 		{
-			return new LatoolNet.DoubleSymmetricMatrix(this);
+			return new DoubleSymmetricMatrix(this);
 		}
 
 		/// <summary>
@@ -863,11 +858,11 @@ namespace LatoolNet
 		/// </summary>
 		private unsafe void Factorize(Func<int> positiveDefinite, Func<int> indefinite)
 		{
-			int num = (this.m_rownum + 1) * this.m_rownum / 2;
-			double[] orig = new Span<double>(this.a, num).ToArray();
+			int count = (this.m_rownum + 1) * this.m_rownum / 2;
+			double[] orig = new Span<double>(this.a, count).ToArray();
 			if (!this.m_isPositiveDefinite || positiveDefinite() > 0)
 			{
-				orig.CopyTo(new Span<double>(this.a, num));
+				orig.CopyTo(new Span<double>(this.a, count));
 				this.m_isPositiveDefinite = false;
 				Lapack.Check(indefinite(), Lapack.Singular);
 			}
@@ -881,13 +876,13 @@ namespace LatoolNet
 
 		public virtual unsafe void Solve(IMatrix b)
 		{
-			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
 			Lapack.Check(this.m_isPositiveDefinite ? Lapack.LAPACKE_dpptrs(Lapack.ColMajor, Lapack.Upper, this.m_rownum, x.ColNum, this.a, x.dat, x.RowNum) : Lapack.LAPACKE_dsptrs(Lapack.ColMajor, Lapack.Upper, this.m_rownum, x.ColNum, this.a, this.ipiv, x.dat, x.RowNum), Lapack.Singular);
 		}
 
 		public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
 		{
-			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
 			this.Factorize(() => Lapack.LAPACKE_dppsv(Lapack.ColMajor, Lapack.Upper, this.m_rownum, x.ColNum, this.a, x.dat, x.RowNum), () => Lapack.LAPACKE_dspsv(Lapack.ColMajor, Lapack.Upper, this.m_rownum, x.ColNum, this.a, this.ipiv, x.dat, x.RowNum));
 		}
 
@@ -897,13 +892,13 @@ namespace LatoolNet
 			this.m_isFactorized = false;
 		}
 
-		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
-				NativeHeap.Free((void*)this.a);
+				NativeHeap.Free(this.a);
 				this.a = null;
-				NativeHeap.Free((void*)this.ipiv);
+				NativeHeap.Free(this.ipiv);
 				this.ipiv = null;
 			}
 		}
@@ -944,18 +939,17 @@ namespace LatoolNet
 
 		public virtual bool IsFactorized
 		{
-			[return: MarshalAs(UnmanagedType.U1)]
 			get
 			{
 				return this.m_isFactorized;
 			}
 		}
 
-		public virtual LatoolNet.MatrixType Type
+		public virtual MatrixType Type
 		{
 			get
 			{
-				return LatoolNet.MatrixType.DoubleSymmetricTridiagonal;
+				return MatrixType.DoubleSymmetricTridiagonal;
 			}
 		}
 
@@ -967,7 +961,7 @@ namespace LatoolNet
 				{
 					return this.d[i];
 				}
-				if ((i == j + 1 ? false : j != i + 1))
+				if (i != j + 1 && j != i + 1)
 				{
 					return 0;
 				}
@@ -977,7 +971,7 @@ namespace LatoolNet
 			{
 				if (i != j)
 				{
-					if ((i == j + 1 ? false : j != i + 1))
+					if (i != j + 1 && j != i + 1)
 					{
 						if (value == 0)
 						{
@@ -1026,7 +1020,7 @@ namespace LatoolNet
 			this.m_isFactorized = false;
 		}
 
-		private unsafe DoubleSymmetricTridiagonalMatrix(LatoolNet.DoubleSymmetricTridiagonalMatrix orig)
+		private unsafe DoubleSymmetricTridiagonalMatrix(DoubleSymmetricTridiagonalMatrix orig)
 		{
 			this.m_rownum = orig.m_rownum;
 			this.m_colnum = orig.m_colnum;
@@ -1051,14 +1045,14 @@ namespace LatoolNet
 
 		private unsafe void FreeBuffers()
 		{
-			NativeHeap.Free((void*)this.d);
-			NativeHeap.Free((void*)this.e);
-			NativeHeap.Free((void*)this.ipiv);
+			NativeHeap.Free(this.d);
+			NativeHeap.Free(this.e);
+			NativeHeap.Free(this.ipiv);
 		}
 
-		public virtual LatoolNet.IDoubleMatrix Clone()
+		public virtual IDoubleMatrix Clone()
 		{
-			return new LatoolNet.DoubleSymmetricTridiagonalMatrix(this);
+			return new DoubleSymmetricTridiagonalMatrix(this);
 		}
 
 		public virtual unsafe void Factorize()
@@ -1069,26 +1063,26 @@ namespace LatoolNet
 
 		public virtual unsafe void Solve(IMatrix b)
 		{
-			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
 			Lapack.Check(Lapack.LAPACKE_dpttrs(Lapack.ColMajor, this.m_rownum, x.ColNum, this.d, this.e, x.dat, x.RowNum), Lapack.NotPositiveDefinite);
 		}
 
 		public virtual unsafe void SolveWithSimpleDriver(IMatrix b)
 		{
-			LatoolNet.DoubleGeneralMatrix x = (LatoolNet.DoubleGeneralMatrix)b;
+			DoubleGeneralMatrix x = (DoubleGeneralMatrix)b;
 			Lapack.Check(Lapack.LAPACKE_dptsv(Lapack.ColMajor, this.m_rownum, x.ColNum, this.d, this.e, x.dat, x.RowNum), Lapack.NotPositiveDefinite);
 			this.m_isFactorized = true;
 		}
 
-		protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		protected virtual unsafe void Dispose(bool disposing)
 		{
 			if (disposing)
 			{
-				NativeHeap.Free((void*)this.d);
+				NativeHeap.Free(this.d);
 				this.d = null;
-				NativeHeap.Free((void*)this.e);
+				NativeHeap.Free(this.e);
 				this.e = null;
-				NativeHeap.Free((void*)this.ipiv);
+				NativeHeap.Free(this.ipiv);
 				this.ipiv = null;
 			}
 		}
