@@ -15,16 +15,13 @@ namespace LatoolNet
             m_rownum = rownum;
             m_colnum = colnum;
 
-            ulong num = (ulong) (rownum * colnum);
-            ulong num2 = (ulong) (((uint) num) << 4);
-            dat = (doublecomplex*) NativeHeap.Allocate(((uint) num2));
-            int num3 = (int) num;
-            for (int i = 0; i < num3; i++)
+            int num = rownum * colnum;
+            dat = (doublecomplex*)NativeHeap.Allocate((uint)num << 4);
+            for (int i = 0; i < num; i++)
             {
-                *(double*)(dat + i) = 0;
-                *((double*)(dat + i) + 1) = 0;
+                dat[i] = new doublecomplex(0.0);
             }
-            ipiv = (int*) (NativeHeap.Allocate((((uint) rownum) << 2)));
+            ipiv = (int*)NativeHeap.Allocate((uint)rownum << 2);
             m_isFactorized = false;
         }
 
@@ -48,14 +45,13 @@ namespace LatoolNet
 
         unsafe void FreeBuffers()
         {
-            NativeHeap.Free((void*) dat);
-            NativeHeap.Free((void*)ipiv);
+            NativeHeap.Free(dat);
+            NativeHeap.Free(ipiv);
         }
 
         public virtual IComplexMatrix Clone()
         {
-            return 
-                new ComplexGeneralMatrix(this);
+            return new ComplexGeneralMatrix(this);
         }
 
         public virtual int RowNum
@@ -78,11 +74,8 @@ namespace LatoolNet
         {
             get
             {
-                int index = m_rownum * j + i;
-                doublecomplex* dc = dat + index;
-                Complex val = new Complex(*(double*)dc, *((double*)dc + 1));
-
-                return val;
+                doublecomplex* dc = dat + (m_rownum * j + i);
+                return new Complex(dc->dr, dc->di);
             }
             set
             {
@@ -138,9 +131,9 @@ namespace LatoolNet
         {
             if (disposing)
             {
-                NativeHeap.Free((void*)dat);
+                NativeHeap.Free(dat);
                 dat = null;
-                NativeHeap.Free((void*)ipiv);
+                NativeHeap.Free(ipiv);
                 ipiv = null;
             }
         }

@@ -19,27 +19,23 @@ namespace LatoolNet
             m_rownum = rownum;
             m_colnum = colnum;
 
-            int size = (rownum * 16);
-            d = (doublecomplex*)(NativeHeap.Allocate(((uint)size)));
+            d = (doublecomplex*)NativeHeap.Allocate((uint)(rownum * sizeof(doublecomplex)));
             for (int i = 0; i < rownum; i++)
             {
-                *(double*)(d + i) = 0;
-                *((double*)(d + i) + 1) = 0;
+                d[i] = new doublecomplex(0.0);
             }
             // The sub diagonal holds one element less than the diagonal. The super diagonal holds
             // as many as the diagonal: a matrix with more columns than rows has one more there.
-            du = (doublecomplex*)(NativeHeap.Allocate((uint)(rownum * 16)));
-            dl = (doublecomplex*)(NativeHeap.Allocate((uint)((rownum - 1) * 16)));
+            du = (doublecomplex*)NativeHeap.Allocate((uint)(rownum * sizeof(doublecomplex)));
+            dl = (doublecomplex*)NativeHeap.Allocate((uint)((rownum - 1) * sizeof(doublecomplex)));
             for (int i = 0; i < (rownum - 1); i++)
             {
-                *(double*)(dl + i) = 0;
-                *((double*)(dl + i) + 1) = 0;
-                *(double*)(du + i) = 0;
-                *((double*)(du + i) + 1) = 0;
+                dl[i] = new doublecomplex(0.0);
+                du[i] = new doublecomplex(0.0);
             }
             du[rownum - 1] = new doublecomplex(0.0);
-            du2 = (doublecomplex*)(NativeHeap.Allocate((uint)((rownum - 2) * 16)));
-            ipiv = (int*)(NativeHeap.Allocate((((uint)rownum) << 2)));
+            du2 = (doublecomplex*)NativeHeap.Allocate((uint)((rownum - 2) * sizeof(doublecomplex)));
+            ipiv = (int*)NativeHeap.Allocate((uint)rownum << 2);
             m_isFactorized = false;
         }
 
@@ -47,11 +43,11 @@ namespace LatoolNet
         {
             m_rownum = orig.m_rownum;
             m_colnum = orig.m_colnum;
-            d = (doublecomplex*)(NativeHeap.Allocate((uint)(m_rownum * 16)));
-            du = (doublecomplex*)(NativeHeap.Allocate((uint)(m_rownum * 16)));
-            dl = (doublecomplex*)(NativeHeap.Allocate((uint)((m_rownum - 1) * 16)));
-            du2 = (doublecomplex*)(NativeHeap.Allocate((uint)((m_rownum - 2) * 16)));
-            ipiv = (int*)(NativeHeap.Allocate((((uint)m_rownum) << 2)));
+            d = (doublecomplex*)NativeHeap.Allocate((uint)(m_rownum * sizeof(doublecomplex)));
+            du = (doublecomplex*)NativeHeap.Allocate((uint)(m_rownum * sizeof(doublecomplex)));
+            dl = (doublecomplex*)NativeHeap.Allocate((uint)((m_rownum - 1) * sizeof(doublecomplex)));
+            du2 = (doublecomplex*)NativeHeap.Allocate((uint)((m_rownum - 2) * sizeof(doublecomplex)));
+            ipiv = (int*)NativeHeap.Allocate((uint)m_rownum << 2);
             for (int i = 0; i < m_rownum; i++)
             {
                 d[i] = orig.d[i];
@@ -72,15 +68,15 @@ namespace LatoolNet
 
         unsafe void FreeBuffers()
         {
-            NativeHeap.Free((void*)d);
+            NativeHeap.Free(d);
             d = null;
-            NativeHeap.Free((void*)du);
+            NativeHeap.Free(du);
             du = null;
-            NativeHeap.Free((void*)dl);
+            NativeHeap.Free(dl);
             dl = null;
-            NativeHeap.Free((void*)du2);
+            NativeHeap.Free(du2);
             du2 = null;
-            NativeHeap.Free((void*)ipiv);
+            NativeHeap.Free(ipiv);
             ipiv = null;
 
         }

@@ -25,14 +25,13 @@ namespace LatoolNet
                 m_colnum = colnum;
                 m_ku = supernum;
                 m_kl = subnum;
-                int i;
-                int num3 = ((supernum + 1) * rownum);
-                ap = (double*)(NativeHeap.Allocate((((uint)num3) << 3)));
-                for (i = 0; i < num3; i++)
+                int count = (supernum + 1) * rownum;
+                ap = (double*)NativeHeap.Allocate((uint)count << 3);
+                for (int i = 0; i < count; i++)
                 {
                     ap[i] = 0;
                 }
-                ipiv = (int*)(NativeHeap.Allocate((((uint)rownum) << 2)));
+                ipiv = (int*)NativeHeap.Allocate((uint)rownum << 2);
                 m_isFactorized = false;
             }
             else
@@ -43,30 +42,27 @@ namespace LatoolNet
 
         unsafe DoubleSymmetricBandMatrix(DoubleSymmetricBandMatrix orig)
         {
-            int rownum = orig.m_rownum;
-            m_rownum = rownum;
+            m_rownum = orig.m_rownum;
             m_colnum = orig.m_colnum;
-            int ku = orig.m_ku;
-            m_ku = ku;
+            m_ku = orig.m_ku;
             m_kl = orig.m_kl;
-            int num2 = (ku + 1) * rownum;
-            uint size = ((uint) num2) << 3;
-            ap = (double*)(NativeHeap.Allocate(size));
-            for (int i = 0; i < num2; ++i)
+            int count = (m_ku + 1) * m_rownum;
+            ap = (double*)NativeHeap.Allocate((uint)count << 3);
+            for (int i = 0; i < count; ++i)
             {
-                (ap)[i] = orig.ap[i];
+                ap[i] = orig.ap[i];
             }
-            ipiv = (int*)NativeHeap.Allocate((((uint)m_rownum) << 2));
+            ipiv = (int*)NativeHeap.Allocate((uint)m_rownum << 2);
             for (int i = 0; i < m_rownum; ++i)
             {
-                (ipiv)[i] = orig.ipiv[i];
+                ipiv[i] = orig.ipiv[i];
             }
             m_isFactorized = orig.m_isFactorized;
         }
 
         unsafe void FreeBuffers()
         {
-            NativeHeap.Free((void*)ap);
+            NativeHeap.Free(ap);
         }
 
         /// <summary>
@@ -75,7 +71,7 @@ namespace LatoolNet
         /// <returns>New instance.</returns>
         public virtual IDoubleMatrix Clone()
         {
-            return  new DoubleSymmetricBandMatrix(this);
+            return new DoubleSymmetricBandMatrix(this);
         }
 
         /// <summary>
@@ -209,9 +205,9 @@ namespace LatoolNet
         {
             if (disposing)
             {
-                NativeHeap.Free((void*)ap);
+                NativeHeap.Free(ap);
                 ap = null;
-                NativeHeap.Free((void*)ipiv);
+                NativeHeap.Free(ipiv);
                 ipiv = null;
             }
         }
