@@ -77,10 +77,9 @@ namespace LatoolNet
             builder.Append(formatter.m_lineBeginsWith);
             for (int i = 0; i < mat.ColNum; i++)
             {
-                int num;
-                if ((num = formatter.m_numberOfDigit) > 0)
+                if (formatter.m_numberOfDigit > 0)
                 {
-                    int numberOfDigit = num;
+                    int numberOfDigit = formatter.m_numberOfDigit;
                     builder.Append(string.Format(CultureInfo.InvariantCulture, @"{0:f" + numberOfDigit + @"}", mat[rowIndex, i]));
                 }
                 else
@@ -459,17 +458,14 @@ namespace LatoolNet
         /// </summary>
         public static Matrix operator *(double lhs, Matrix rhs)
         {
-            int num = rhs.m_mat.RowNum;
-            int num2 = rhs.m_mat.ColNum;
-            Matrix matrix = new Matrix(num, num2);
-            for (int i = 0; i < num; i++)
+            int rownum = rhs.m_mat.RowNum;
+            int colnum = rhs.m_mat.ColNum;
+            Matrix matrix = new Matrix(rownum, colnum);
+            for (int i = 0; i < rownum; i++)
             {
-                for (int j = 0; j < num2; j++)
+                for (int j = 0; j < colnum; j++)
                 {
-                    Validator.CheckMatrixRange(rhs.m_mat, i, j);
-                    double num4 = rhs.m_mat[i, j] * lhs;
-                    Validator.CheckMatrixRange(matrix.m_mat, i, j);
-                    matrix.m_mat[i, j] = num4;
+                    matrix[i, j] = rhs[i, j] * lhs;
                 }
             }
             return matrix;
@@ -486,20 +482,18 @@ namespace LatoolNet
             }
             else
             {
-                int num = lhs.m_mat.RowNum;
-                int num2 = rhs.m_mat.ColNum;
-                Matrix matrix = new Matrix(num, num2);
-                int num3 = lhs.m_mat.ColNum;
-                for (int i = 0; i < num; i++)
+                int rownum = lhs.m_mat.RowNum;
+                int colnum = rhs.m_mat.ColNum;
+                Matrix matrix = new Matrix(rownum, colnum);
+                int count = lhs.m_mat.ColNum;
+                for (int i = 0; i < rownum; i++)
                 {
-                    for (int j = 0; j < num2; j++)
+                    for (int j = 0; j < colnum; j++)
                     {
-                        Validator.CheckMatrixRange(matrix.m_mat, i, j);
-                        matrix.m_mat[i, j] = 0;
-                        for (int k = 0; k < num3; k++)
+                        matrix[i, j] = 0;
+                        for (int k = 0; k < count; k++)
                         {
-                            double num5 = lhs[i, k] * rhs[k, j];
-                            matrix[i, j] += num5;
+                            matrix[i, j] += lhs[i, k] * rhs[k, j];
                         }
                     }
                 }
@@ -614,9 +608,7 @@ namespace LatoolNet
 
                 for (int j = 0; j < values.Length; j++)
                 {
-                    double val = values[j];
-                    Validator.CheckMatrixRange(mat.m_mat, i, j);
-                    mat.m_mat[i, j] = val;
+                    mat[i, j] = values[j];
                 }
             }
             return mat;
@@ -638,10 +630,7 @@ namespace LatoolNet
 
             for (int i = 0; i < mat.m_mat.ColNum; i++)
             {
-                Validator.CheckMatrixRange(mat.m_mat, rownum, i);
-                double val = mat.m_mat[rownum, i];
-                Validator.CheckMatrixRange(vec.m_mat, 0, i);
-                vec.m_mat[0, i] = val;
+                vec[0, i] = mat[rownum, i];
             }
 
             return vec;
@@ -652,10 +641,7 @@ namespace LatoolNet
             Matrix vec = new Matrix(mat.m_mat.RowNum, 1);
             for (int i = 0; i < mat.m_mat.RowNum; i++)
             {
-                Validator.CheckMatrixRange(mat.m_mat, i, colnum);
-                double val = mat.m_mat[i, colnum];
-                Validator.CheckMatrixRange(vec.m_mat, i, 0);
-                vec.m_mat[i, 0] = val;
+                vec[i, 0] = mat[i, colnum];
             }
             return vec;
         }
