@@ -219,19 +219,11 @@ namespace LatoolNet
 			int colnum = rhs.m_mat.ColNum;
             ComplexMatrix m = new ComplexMatrix(rownum, colnum);
 
-			IComplexMatrix m_temp = m.m_mat;
 			for (i = 0; i < rownum; ++i)
 			{
 				for (j = 0; j < colnum; ++j)
 				{
-                    Validator.CheckMatrixRange(rhs.m_mat, i, j);
-					Complex t = rhs.m_mat[i, j];
-                    Complex retValue = new Complex( lhs, 0 );
-
-                    retValue = retValue * t;
-
-                    Validator.CheckMatrixRange(m_temp, i, j);
-                    m_temp[i, j] = retValue;
+                    m[i, j] = lhs * rhs[i, j];
 				}
 			}
 
@@ -248,19 +240,11 @@ namespace LatoolNet
 			int colnum = rhs.m_mat.ColNum;
             ComplexMatrix m = new ComplexMatrix(rownum, colnum);
 
-            IComplexMatrix m_temp = m.m_mat;
 			for (i = 0; i < rownum; ++i)
 			{
 				for (j = 0; j < colnum; ++j)
 				{
-					Complex t;
-                    Validator.CheckMatrixRange(rhs.m_mat, i, j);
-                    t = rhs.m_mat[i, j];
-
-                    t = lhs * t;
-
-                    Validator.CheckMatrixRange(m_temp, i, j);
-                    m_temp[i, j] = t;
+                    m[i, j] = lhs * rhs[i, j];
 				}
 			}
 
@@ -287,15 +271,11 @@ namespace LatoolNet
 			{
 				for (j = 0; j < colnum; ++j)
 				{
-                    Complex retValue = new Complex(0.0, 0.0);
-                    m[i, j] = retValue;
+                    m[i, j] = new Complex(0.0, 0.0);
 
 					for (k = 0; k < count; ++k)
 					{
-						Complex t = rhs[k, j];
-						Complex d = lhs[i, k] * t;
-                        Complex tempComplex = m[i, j] + d;
-                        m[i, j] = tempComplex;
+                        m[i, j] += lhs[i, k] * rhs[k, j];
 					}
 				}
 			}
@@ -394,32 +374,29 @@ namespace LatoolNet
             sr.Close();
 
             // Get matrix size
-            int m_rownum = vectors.Count;
-            int m_colnum = 0;
+            int rownum = vectors.Count;
+            int colnum = 0;
             int count = 0;
             int lineNum;
 
-            for (; count < m_rownum; ++count)
+            for (; count < rownum; ++count)
             {
                 lineNum = vectors[count].Length;
-                if (m_colnum < lineNum)
+                if (colnum < lineNum)
                 {
-                    m_colnum = lineNum;
+                    colnum = lineNum;
                 }
             }
 
             // Build the matrix
-            ComplexMatrix tempMat = new ComplexMatrix(m_rownum, m_colnum);
+            ComplexMatrix tempMat = new ComplexMatrix(rownum, colnum);
 
-            for (count = 0; count < m_rownum; ++count)
+            for (count = 0; count < rownum; ++count)
             {
                 Complex[] values = vectors[count];
                 for (int col = 0; col < values.Length; ++col)
                 {
-                    IComplexMatrix iMat = tempMat.m_mat;
-                    Complex value = values[col];
-                    Validator.CheckMatrixRange(iMat, count, col);
-                    iMat[count, col] = value;
+                    tempMat[count, col] = values[col];
                 }
             }
 
@@ -442,17 +419,11 @@ namespace LatoolNet
         public static ComplexMatrix RowVector(ComplexMatrix mat, int rownum)
         {
             int i;
-            IComplexMatrix intmatrix;
             int colnum = mat.m_mat.ColNum;
             ComplexMatrix rowmatrix = new ComplexMatrix(1, colnum);
             for (i = 0; i < mat.m_mat.ColNum; ++i)
             {
-                intmatrix = rowmatrix.m_mat;
-                Validator.CheckMatrixRange(mat.m_mat, rownum, i);
-                Complex tmp = mat.m_mat[rownum, i];
-
-                Validator.CheckMatrixRange(intmatrix, 0, i);
-                intmatrix[0, i] = tmp;
+                rowmatrix[0, i] = mat[rownum, i];
             }
             return rowmatrix;
         }
@@ -463,16 +434,10 @@ namespace LatoolNet
         public static ComplexMatrix ColVector(ComplexMatrix mat, int colnum)
         {
             int i;
-            IComplexMatrix intmatrix;
             ComplexMatrix colmatrix = new ComplexMatrix(mat.m_mat.RowNum, 1);
             for (i = 0; i < mat.m_mat.RowNum; ++i)
             {
-                intmatrix = colmatrix.m_mat;
-                Validator.CheckMatrixRange(mat.m_mat, i, colnum);
-                Complex tmp = mat.m_mat[i, colnum];
-
-                Validator.CheckMatrixRange(intmatrix, i, 0);
-                intmatrix[i, 0] = tmp;
+                colmatrix[i, 0] = mat[i, colnum];
             }
             return colmatrix;
         }
