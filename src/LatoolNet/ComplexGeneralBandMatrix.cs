@@ -42,7 +42,7 @@ namespace LatoolNet
             ulong abSize = (ulong)(uint)(m_ldab * colnum) * (ulong)sizeof(doublecomplex);
             if (abSize > uint.MaxValue)
             {
-                ab = (doublecomplex*)Marshal.AllocHGlobal((int)(-1));
+                ab = (doublecomplex*)Marshal.AllocHGlobal(-1);
             }
             else
             {

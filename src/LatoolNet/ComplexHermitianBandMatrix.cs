@@ -50,7 +50,7 @@ namespace LatoolNet
             long apSize = (long)sizeOfAP * sizeof(doublecomplex);
 
             if (apSize > uint.MaxValue)
-                ap = (doublecomplex*)Marshal.AllocHGlobal((int)(-1));
+                ap = (doublecomplex*)Marshal.AllocHGlobal(-1);
             else
             {
                 uint intApSize = (uint)apSize;

@@ -41,7 +41,7 @@ namespace LatoolNet
             ulong dSize = (ulong)(uint)rownum * sizeof(double);
             if (dSize > uint.MaxValue)
             {
-                d = (double*)Marshal.AllocHGlobal((int)(-1));
+                d = (double*)Marshal.AllocHGlobal(-1);
             }
             else
             {
@@ -51,7 +51,7 @@ namespace LatoolNet
             ulong eSize = (ulong)(uint)(rownum - 1) * (ulong)sizeof(doublecomplex);
             if (eSize > uint.MaxValue)
             {
-                e = (doublecomplex*)Marshal.AllocHGlobal((int)(-1));
+                e = (doublecomplex*)Marshal.AllocHGlobal(-1);
             }
             else
             {
